@@ -1,0 +1,7 @@
+namespace DiffMatchPatch
+{
+    /// <summary>
+    /// Basic text edit kinds; EQUAL marks unchanged text.
+    /// </summary>
+    public enum Operation { DELETE, INSERT, EQUAL }
+}

@@ -1,0 +1,23 @@
+using System.Xml.XPath;
+using DeployEngine.Rules;
+using ScriptEngine.Log;
+using System.Security.Policy;
+
+namespace DeployEngine
+{
+    public interface IDeployer
+    {
+        /// <summary>
+        /// Выполняет деплой всех скриптов для всех баз, на которых настроено обновление
+        /// последнего
+        /// </summary>
+        void DeployAll(string rulezPath, string otherDBName = null);
+
+        /// <summary>
+        /// Counters from the last deploy run.
+        /// </summary>
+        int Numerrors { get; }
+        int ExecCnt { get; }
+        int NumWarnings { get; }
+    }
+}

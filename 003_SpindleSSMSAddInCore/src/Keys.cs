@@ -1,0 +1,4 @@
+namespace SpindleSSMSAddInCore {
+    internal partial class Keys {
+    }
+}

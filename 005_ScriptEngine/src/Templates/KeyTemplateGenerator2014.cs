@@ -1,0 +1,40 @@
+using System;
+using System.Collections.Generic;
+
+using ScriptEngine.ExecutionGraph;
+
+namespace ScriptEngine.Templates
+{   
+    class KeyTemplateGenerator2014
+    {
+        public static List<Pass> Generate(KeyScriptOption2014 options)
+        {
+            List<Pass> passes = new List<Pass>();
+            
+
+            //
+            // PASS 1
+            //
+            Pass pass1 = new Pass();
+            // The optional Title is emitted on its own line before the ALTER TABLE statement.
+            pass1.scriptTemplate = new ScriptTemplate("${templ::if_cont_field_val(${Title},${${Title}" + Environment.NewLine + "},${})}" + PRIMARYKEY);
+            passes.Add(pass1);
+
+            return passes ;
+        }
+
+        /// <summary>
+        /// The whole statement is wrapped in if_cont_coll(PKFields), so a key with no columns
+        /// produces no output. The WITH options, the filegroup and the partition column list are
+        /// appended after the closing parenthesis. The WITH clause is always emitted, so
+        /// PKProperties must never be empty.
+        /// </summary>
+        private static string PRIMARYKEY = 
+@"${templ::if_cont_coll(${PKFields},${ALTER TABLE [${Schema}].[${TableName}] ADD ${templ::if_cont_field_val(${PKName},${ CONSTRAINT [${PKName}] },${})}${ConstraintType} ${PKType}" +
+Environment.NewLine + "(" +
+Environment.NewLine + "\t${templ::for(${PKFields}, ${\t[${FieldName}] ${Order}},${," +
+Environment.NewLine + "\t})} " +
+Environment.NewLine + ")WITH (${PKProperties})${templ::if_cont_field_val(${PKFileGroup},${ ON [${PKFileGroup}]},${})}${templ::if_cont_coll(${PartitionPKFields},${(${templ::for(${PartitionPKFields},${[${PartitionFieldName}]},${,})})})}})}";
+
+    }
+}

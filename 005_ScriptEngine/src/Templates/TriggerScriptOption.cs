@@ -1,0 +1,15 @@
+namespace ScriptEngine.Templates
+{
+    /// <summary>
+    /// ScriptDrops is not read by the trigger generator.
+    /// </summary>
+    internal  class TriggerScriptOption
+    {
+        /// <summary>
+        /// Gets or sets if the drops should be generated
+        /// </summary>
+        /// <value>True if the drops should be generated</value>
+        public bool ScriptDrops { get; set; }
+        
+    }
+}

@@ -1,0 +1,11 @@
+namespace ScriptEngine.Templates
+{
+    class UserScriptOption
+    {
+        public bool ScriptDrops
+        {
+            get;
+            set;
+        }
+    }
+}
