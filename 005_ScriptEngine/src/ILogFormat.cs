@@ -2,6 +2,7 @@ namespace ScriptEngine
 {
     /// <summary>
     /// Interface for formating output log for log file.
+    /// Each method returns the message formatted for its log level.
     /// </summary>
     public interface ILogFormat
     {

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using ScriptEngine.ExecutionGraph;
+using ScriptSaver = ScriptEngine.ExecutionGraph.ScriptSaver;
 using System.Text.RegularExpressions;
 
 namespace ScriptEngine

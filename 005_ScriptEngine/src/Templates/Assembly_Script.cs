@@ -1,4 +1,3 @@
-using ScriptEngine.TemplatesNamespace;
 using System;
 using System.Collections.Generic;
 

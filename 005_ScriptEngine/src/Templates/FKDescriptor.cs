@@ -13,19 +13,50 @@ namespace ScriptEngine.Templates
     class FKDescriptor : IDescriptor
     {
         #region Properties
+        /// <summary>
+        /// The name of the foreign key
+        /// </summary>
         public String FKName { get; set; }
+        /// <summary>
+        /// Gets or sets the name of the table.
+        /// </summary>
+        /// <value>The name of the table.</value>
         public String TableName { get; set; }
+        /// <summary>
+        /// Gets or sets the schema.
+        /// </summary>
+        /// <value>The schema.</value>
         public String Schema { get; set; }
 
+        /// <summary>
+        /// Gets or sets the name of the ref table.
+        /// </summary>
+        /// <value>The name of the ref table.</value>
         public String RefTableName { get; set; }
+        /// <summary>
+        /// Gets or sets the ref schema.
+        /// </summary>
+        /// <value>The ref schema.</value>
         public String RefSchema { get; set; }
 
+        /// <summary>
+        /// What to do when deleting
+        /// </summary>
         public String OnDelete { get; set; }
+        /// <summary>
+        /// What to do when updating
+        /// </summary>
         public String OnUpdate { get; set; }
 
 
 
+        /// <summary>
+        /// List of referenced fields
+        /// </summary>
         public List<String> FieldNames { get; set; }
+        /// <summary>
+        /// List of referencing fields
+        /// </summary>
         public List<String> RefFieldNames { get; set; }
 
 
@@ -42,6 +73,9 @@ namespace ScriptEngine.Templates
 
         #region IDescriptor Members
 
+        /// <summary>
+        /// This identifies all the fields that should be replaced in the template.
+        /// </summary>
         public Dictionary<string, string> Fields
         {
             get
@@ -72,6 +106,9 @@ namespace ScriptEngine.Templates
             }
         }
 
+        /// <summary>
+        /// This identifies all the collections that should be replaced in the template.
+        /// </summary>
         public Dictionary<string, Dictionary<String, List<string>>> Collections
         {
             get
@@ -104,6 +141,9 @@ namespace ScriptEngine.Templates
             get { return "FOREIGN_KEY_CONSTRAINT"; }
         }
 
+        /// <summary>
+        /// Set by the factory from the query's Key column.
+        /// </summary>
         public string Key { get; set; }
 
         #endregion

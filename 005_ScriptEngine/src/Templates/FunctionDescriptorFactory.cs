@@ -21,7 +21,7 @@ namespace ScriptEngine.Templates
                 // that.
                 condition = Filter.GenerateCondition("FullName");
             }
-            string sql = Utils.FileUtils.LoadFile(@"Templates\scripts\get_functions.sql", condition);
+            string sql = FileUtils.LoadFile(@"Templates\scripts\get_functions.sql", condition);
 
             Dictionary<string, IDescriptor> result = new Dictionary<string, IDescriptor>();
             using (SqlCommand cmd = new SqlCommand())

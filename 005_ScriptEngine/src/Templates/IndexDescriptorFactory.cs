@@ -20,7 +20,7 @@ namespace ScriptEngine.Templates
             {
                 condition = Filter.GenerateCondition("FullName");
             }
-            string sql = Utils.FileUtils.LoadFile(@"Templates\scripts\get_indexes.sql", condition);
+            string sql = FileUtils.LoadFile(@"Templates\scripts\get_indexes.sql", condition);
 
             Dictionary<string, IDescriptor> result = new Dictionary<string, IDescriptor>();
             using (SqlCommand cmd = new SqlCommand())

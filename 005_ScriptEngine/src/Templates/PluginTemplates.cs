@@ -451,10 +451,6 @@ namespace ScriptEngine.Templates
     {
         public bool ScriptDrops { get; set; }
     }
-    internal class SBRouteScriptOption
-    {
-        public bool ScriptDrops { get; set; }
-    }
     internal class SBRServiceBindingScriptOption
     {
         public bool ScriptDrops { get; set; }

@@ -23,7 +23,7 @@ namespace ScriptEngine.Templates
             }
             
 
-            string sqlStr = FileUtils.LoadFile(@"Templates\scripts\get_sb_messagetypes.sql", parameters: sfilter);
+            string sqlStr = FileUtils.LoadFile(@"Templates\scripts\get_sb_messagetypes.sql", condition: sfilter);
             {
                 Dictionary<string, IDescriptor> descriptors = new Dictionary<string, IDescriptor>();
 

@@ -22,7 +22,7 @@ namespace ScriptEngine.Templates
                 sfilter = Filter.GenerateCondition("FullName");
             }
 
-            string cmdStr = FileUtils.LoadFile(@"Templates\scripts\get_sequences.sql", parameters: sfilter);
+            string cmdStr = FileUtils.LoadFile(@"Templates\scripts\get_sequences.sql", condition: sfilter);
 
             List<IDescriptor> descriptors = new List<IDescriptor>();
 

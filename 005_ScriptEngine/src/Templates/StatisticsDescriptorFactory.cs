@@ -24,7 +24,7 @@ namespace ScriptEngine.Templates
 
             // The query must return the rows of each statistic in column order, because the
             // columns are appended as they are read.
-            string cmd = FileUtils.LoadFile(@"Templates\scripts\get_statistics.sql", parameters:sfilter);
+            string cmd = FileUtils.LoadFile(@"Templates\scripts\get_statistics.sql", condition: sfilter);
             Dictionary<string, IDescriptor> desDict = new Dictionary<string, IDescriptor>();
 
 

@@ -18,7 +18,7 @@ namespace ScriptEngine.Templates
             {
                 tablesCond = Filter.GenerateCondition("FullName");
             }
-            string cmdScript = ScriptEngine.FileUtils.LoadFile(@"Templates\scripts\get_tables.sql", tablesCond);
+            string cmdScript = FileUtils.LoadFile(@"Templates\scripts\get_tables.sql", tablesCond);
 
 
 
@@ -135,7 +135,7 @@ namespace ScriptEngine.Templates
                 tablesCond = Filter.GenerateCondition("FullTableName");
             }
 
-            cmdScript = ScriptEngine.FileUtils.LoadFile(@"Templates\scripts\get_primary_keys.sql", tablesCond);
+            cmdScript = FileUtils.LoadFile(@"Templates\scripts\get_primary_keys.sql", tablesCond);
 
             // Unlike the first query, this command keeps the default command timeout.
             using (System.Data.SqlClient.SqlCommand cmd = new System.Data.SqlClient.SqlCommand())

@@ -1,4 +1,5 @@
 using ScriptEngine.ExecutionGraph;
+using ScriptSaver = ScriptEngine.ExecutionGraph.ScriptSaver;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Xml.Linq;
