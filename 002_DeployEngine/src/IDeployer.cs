@@ -1,5 +1,4 @@
 using System.Xml.XPath;
-using DeployEngine.Rules;
 using ScriptEngine.Log;
 using System.Security.Policy;
 

@@ -1,4 +1,4 @@
-using DropBox;
+using ScriptSaver = ScriptEngine.ExecutionGraph.ScriptSaver;
 using ScriptEngine;
 using ScriptEngine.ExecutionGraph;
 using ScriptEngine.Log;
@@ -306,7 +306,7 @@ namespace DeployEngine
             }
 
             // A dependency graph is only regenerated for file-based plans.
-            if (_plan.CreateDependencyGraph && _plan.SaverType == ScriptSaver.SaverType.File)
+            if (_plan.CreateDependencyGraph && _plan.SaverType == ScriptSaver.SaverType.Files)
                 CreateDependencyGraph();
 
             DateTime endd = DateTime.Now;
@@ -405,15 +405,15 @@ namespace DeployEngine
         {
             switch (saverType)
             {
-                case ScriptSaver.SaverType.File:
+                case ScriptSaver.SaverType.Files:
                     var prop = _plan.GetProperty("RootPath");
                     var path = prop == null ? null : prop.Item2;
                     return new ScriptGetter.FileScriptGetter(path);
-                case ScriptSaver.SaverType.ZIP:
+                case ScriptSaver.SaverType.Zip:
                     var propZip = _plan.GetProperty("ZipFile");
                     var pathZip = propZip == null ? @"scripts.zip" : propZip.Item2;
                     return new ScriptGetter.FileZipScriptGetter(pathZip);
-                case ScriptSaver.SaverType.DropBoxZIP:
+                case ScriptSaver.SaverType.DropBox:
                     var propDbZip = _plan.GetProperty("ZipFile");
                     var pathDbZip = propDbZip == null ? @"scripts.zip" : propDbZip.Item2;
                     return new ScriptGetter.DropBoxZipScriptGetter(pathDbZip);
@@ -467,15 +467,15 @@ namespace DeployEngine
         {
             switch (saverType)
             {
-                case ScriptSaver.SaverType.File:
+                case ScriptSaver.SaverType.Files:
                     var prop = _plan.GetProperty("RootPath");
                     var path = prop == null ? null : prop.Item2;
                     return new ScriptGetter.FileScriptGetter(path);
-                case ScriptSaver.SaverType.ZIP:
+                case ScriptSaver.SaverType.Zip:
                     var propZip = _plan.GetProperty("ZipFile");
                     var pathZip = propZip == null ? @"scripts.zip" : propZip.Item2;
                     return new ScriptGetter.FileZipScriptGetter(pathZip);
-                case ScriptSaver.SaverType.DropBoxZIP:
+                case ScriptSaver.SaverType.DropBox:
                     var propDbZip = _plan.GetProperty("ZipFile");
                     var pathDbZip = propDbZip == null ? @"scripts.zip" : propDbZip.Item2;
                     return new ScriptGetter.DropBoxZipScriptGetter(pathDbZip);
@@ -655,7 +655,7 @@ namespace DeployEngine
         {
             bool isneedSort, isRelative;
             List<string> depFiles = null;
-            if (_plan.SaverType == ScriptSaver.SaverType.File)
+            if (_plan.SaverType == ScriptSaver.SaverType.Files)
             {
                 var root = _plan.GetProperty("DependencyGraphPath") != null ? _plan.GetProperty("DependencyGraphPath") : _plan.GetProperty("RootPath");
                 depFiles = _fileFinder.GetFilesByMask(Path.Combine(root.Item2, DependencyGraph.FileName), out isneedSort, out isRelative);

@@ -35,7 +35,7 @@ namespace ScriptEngine.Templates
         /// funcCount advances only on ${templ:: tokens, so the processor list and the function
         /// tokens must stay in the same order.
         /// </summary>
-        public string Generate(Dictionary<string, string> fields, Dictionary<string, Dictionary<string,List<string>>> collections, Dictionary<string, IGlobalData> globalData = null)
+        public string Generate(Dictionary<string, string> fields = null, Dictionary<string, Dictionary<string,List<string>>> collections = null, Dictionary<string, IGlobalData> globalData = null)
         {
             int funcCount = 0;
             StringBuilder builder = new StringBuilder(_template.Length);
