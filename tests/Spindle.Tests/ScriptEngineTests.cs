@@ -64,7 +64,10 @@ namespace Spindle.Tests
                 foreach (ScriptEngine.ExecutionGraph.TypeInfo info in group.Types.Values)
                 {
                     Assembly assembly = Assembly.Load(info.FactoryAssemblyName);
-                    Assert.IsAssignableFrom<IDescriptorFactory>(Activator.CreateInstance(assembly.GetType(info.FactoryTypeName)));
+                    var factory = (IDescriptorFactory)Activator.CreateInstance(assembly.GetType(info.FactoryTypeName));
+                    // The default file pattern names only fields that every descriptor of the type has.
+                    var fields = factory.GetDescriptorPrototype().Fields.Keys.Concat(new[] { "RootPath" }).ToList();
+                    Assert.All(ScriptTemplate.Parse(info.TypePathPattern, new List<IFuncProcessor>()).Where(p => p.StartsWith("${")), p => Assert.Contains(p.Substring(2, p.Length - 3), fields));
                     object option = Activator.CreateInstance(assembly.GetType(info.ScriptOptionTypeName));
                     var passes = (System.Collections.IList)assembly.GetType(info.TemplateGeneratorTypeName).GetMethod("Generate").Invoke(null, new[] { option });
                     Assert.NotEmpty(passes);

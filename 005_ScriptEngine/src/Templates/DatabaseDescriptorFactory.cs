@@ -94,7 +94,7 @@ namespace ScriptEngine.Templates
 
         public IDescriptor GetDescriptorPrototype()
         {
-            return new AssemblyDescriptor();
+            return new DatabaseDescriptor();
         }
 
 

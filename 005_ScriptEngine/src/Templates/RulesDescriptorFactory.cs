@@ -56,7 +56,7 @@ namespace ScriptEngine.Templates
 
         public IDescriptor GetDescriptorPrototype()
         {
-            return new ViewDescriptor();
+            return new RulesDescriptor();
         }
     }
 }
