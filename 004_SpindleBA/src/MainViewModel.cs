@@ -1,5 +1,4 @@
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
-using SindleBA;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -945,7 +944,7 @@ namespace SpindleBA
                 {
                         // The folder dialog runs on the bootstrapper dispatcher. Any exception is
                         // shown to the user instead of reaching the engine.
-                        BootstrapperDispatcher.Invoke(
+                        SpindleBA.BootstrapperDispatcher.Invoke(
                             new Action(() =>
                             {
                                 try

@@ -2,6 +2,8 @@ using System.Windows;
 using System.Windows.Threading;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 
+[assembly: BootstrapperApplication(typeof(SpindleBA.SpindleBA))]
+
 namespace SpindleBA
 {
     /// <summary>
