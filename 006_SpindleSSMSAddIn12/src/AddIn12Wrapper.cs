@@ -78,7 +78,7 @@ namespace SpindleSSMSAddIn12
         public void ShowInfo(string text)
         {
             object frameValue = null;
-            ServiceCache.VSMonitorSelection.GetCurrentElementValue(1, ref frameValue);
+            ServiceCache.VSMonitorSelection.GetCurrentElementValue(1, out frameValue);
             IVsWindowFrame frame = (IVsWindowFrame)frameValue;
             object docView;
             frame.GetProperty((int)__VSFPROPID.VSFPROPID_DocView, out docView);

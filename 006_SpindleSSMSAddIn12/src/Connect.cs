@@ -232,7 +232,7 @@ namespace SpindleSSMSAddIn12
         {
             get
             {
-                return new IntPtr(_applicationObject.MainWindow.HWnd);
+                return _applicationObject.MainWindow.HWnd;
             }
         }
     }

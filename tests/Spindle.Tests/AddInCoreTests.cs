@@ -12,6 +12,7 @@ using Xunit;
 
 namespace Spindle.Tests
 {
+    [Collection("AddinSettings")]
     public class AddInCoreTests : IClassFixture<SqlServerFixture>
     {
         readonly SqlServerFixture _sql;
