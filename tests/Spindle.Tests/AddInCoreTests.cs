@@ -45,9 +45,7 @@ namespace Spindle.Tests
         [Fact]
         public void RestoreDatabaseDeploysAPlanAndReportsTheCounters()
         {
-            string zip = DeployEngineTests.WriteZip(Path.Combine(_folder, "scripts.zip"), DeployEngineTests.Scripts);
-            string plan = Path.Combine(_folder, "plan.xml");
-            File.WriteAllText(plan, DeployEngineTests.Plan("Zip", "ZipFile", zip));
+            string plan = DeployEngineTests.ZipPlan(_folder, DeployEngineTests.Scripts);
 
             var form = new DeployForm("RestoreDb", ServerOnly());
             form.planBox.Text = plan;

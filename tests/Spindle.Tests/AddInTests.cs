@@ -68,10 +68,7 @@ namespace Spindle.Tests
         [Fact]
         public void RestoreDatabaseFromTheMenuDeploysIntoTheServer()
         {
-            string dir = DeployEngineTests.NewFolder();
-            string zip = DeployEngineTests.WriteZip(Path.Combine(dir, "scripts.zip"), DeployEngineTests.Scripts);
-            string plan = Path.Combine(dir, "plan.xml");
-            File.WriteAllText(plan, DeployEngineTests.Plan("Zip", "ZipFile", zip));
+            string plan = DeployEngineTests.ZipPlan(DeployEngineTests.NewFolder(), DeployEngineTests.Scripts);
             ToolStripItem restore = SpindleMenu("Restored").DropDownItems.Cast<ToolStripItem>().Single(i => i.Text == "Restore Database");
 
             string[] messages = null;

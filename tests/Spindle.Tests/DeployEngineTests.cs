@@ -46,7 +46,7 @@ namespace Spindle.Tests
             return dir;
         }
 
-        internal static string WriteZip(string path, Dictionary<string, string> scripts, bool withGraph = true)
+        internal static string WriteZip(string path, Dictionary<string, string> scripts)
         {
             using (var zip = new ZipFile())
             {
@@ -54,13 +54,31 @@ namespace Spindle.Tests
                 {
                     zip.AddEntry(script.Key, System.Text.Encoding.UTF8.GetBytes(script.Value));
                 }
-                if (withGraph)
-                {
-                    zip.AddEntry("dependency_graph.xml", System.Text.Encoding.UTF8.GetBytes(Graph));
-                }
+                zip.AddEntry("dependency_graph.xml", System.Text.Encoding.UTF8.GetBytes(Graph));
                 zip.Save(path);
             }
             return path;
+        }
+
+        /// <summary>
+        /// A zip of the scripts in dir and a plan that deploys it; returns the plan's path.
+        /// </summary>
+        internal static string ZipPlan(string dir, Dictionary<string, string> scripts)
+        {
+            string plan = Path.Combine(dir, "plan.xml");
+            File.WriteAllText(plan, Plan("Zip", "ZipFile", WriteZip(Path.Combine(dir, "scripts.zip"), scripts)));
+            return plan;
+        }
+
+        static string WriteFolder(string root, Dictionary<string, string> scripts)
+        {
+            foreach (var script in scripts)
+            {
+                string file = Path.Combine(root, script.Key);
+                Directory.CreateDirectory(Path.GetDirectoryName(file));
+                File.WriteAllText(file, script.Value);
+            }
+            return root;
         }
 
         static string[] Batches(string journal)
@@ -85,9 +103,7 @@ namespace Spindle.Tests
         public void DeploysZipInDependencyOrder()
         {
             string dir = NewFolder();
-            string zip = WriteZip(Path.Combine(dir, "scripts.zip"), Scripts);
-            string plan = Path.Combine(dir, "plan.xml");
-            File.WriteAllText(plan, Plan("Zip", "ZipFile", zip));
+            string plan = ZipPlan(dir, Scripts);
 
             var completed = new List<string>();
             var deployer = new SpindleDeployer2(dir, "zip", s => { lock (completed) completed.Add(s); });
@@ -100,18 +116,13 @@ namespace Spindle.Tests
         public void DeploysFolderInDependencyOrder()
         {
             string dir = NewFolder();
-            foreach (var script in Scripts)
-            {
-                string file = Path.Combine(dir, "scripts", script.Key);
-                Directory.CreateDirectory(Path.GetDirectoryName(file));
-                File.WriteAllText(file, script.Value);
-            }
+            string root = WriteFolder(Path.Combine(dir, "scripts"), Scripts);
             // Mono's Directory.GetFiles joins a folder and a name with '/', so the keys of found files
             // read "\Tables\/dbo.T1.sql" here.
-            File.WriteAllText(Path.Combine(dir, "scripts", "dependency_graph.xml"), Graph.Replace("\\dbo.", "\\/dbo."));
+            File.WriteAllText(Path.Combine(root, "dependency_graph.xml"), Graph.Replace("\\dbo.", "\\/dbo."));
             string plan = Path.Combine(dir, "plan.xml");
             // The plan's paths are Windows paths; MONO_IOMAP=all maps them here.
-            File.WriteAllText(plan, Plan("Files", "RootPath", Path.Combine(dir, "scripts").Replace('/', '\\')));
+            File.WriteAllText(plan, Plan("Files", "RootPath", root.Replace('/', '\\')));
 
             var completed = new List<string>();
             var deployer = new SpindleDeployer2(dir, "files", s => { lock (completed) completed.Add(s); });
@@ -126,9 +137,7 @@ namespace Spindle.Tests
             string dir = NewFolder();
             var scripts = new Dictionary<string, string>(Scripts);
             scripts["Tables/dbo.T2.sql"] = "CREATE TABLE dbo.T2 (a int)\r\nGO\r\nCREATE TABLE ( a int\r\nGO\r\n";
-            string zip = WriteZip(Path.Combine(dir, "scripts.zip"), scripts);
-            string plan = Path.Combine(dir, "plan.xml");
-            File.WriteAllText(plan, Plan("Zip", "ZipFile", zip));
+            string plan = ZipPlan(dir, scripts);
 
             var failed = new List<string>();
             var deployer = new SpindleDeployer2(dir, "broken", null, s => failed.Add(s));
@@ -166,13 +175,7 @@ namespace Spindle.Tests
             Assert.Equal(3, zip.GetFilesByMask("\\*\\*.sql", out needsort, out isRelative).Count);
             Assert.Equal(Scripts["Views/dbo.V1.sql"], zip.GetScript("\\Views\\dbo.V1.sql"));
 
-            foreach (var script in scripts)
-            {
-                string file = Path.Combine(dir, "scripts", script.Key);
-                Directory.CreateDirectory(Path.GetDirectoryName(file));
-                File.WriteAllText(file, script.Value);
-            }
-            string root = Path.Combine(dir, "scripts").Replace('/', '\\');
+            string root = WriteFolder(Path.Combine(dir, "scripts"), scripts).Replace('/', '\\');
             var files = new FileScriptGetter(root);
             Assert.Single(files.GetFilesByMask(root + "\\Tables\\*.sql", out needsort, out isRelative));
             var all = files.GetFilesByMask(root + "\\*\\*.sql", out needsort, out isRelative);
