@@ -64,13 +64,14 @@ namespace SpindleSSMSAddInCore
                     Report("Error: " + ex.Message);
                 }
                 Report("Log file: " + deployer.LogFileName);
+                _deployer = null;
+                FormThread.Run(this, () => _deploy.Enabled = true);
             });
         }
 
         private void Report(string text)
         {
-            Action add = () => messages.Items.Add(text);
-            if (IsHandleCreated) BeginInvoke(add); else add();
+            FormThread.Run(this, () => messages.Items.Add(text));
         }
     }
 }

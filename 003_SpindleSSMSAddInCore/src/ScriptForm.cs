@@ -111,13 +111,14 @@ namespace SpindleSSMSAddInCore
                 {
                     Report("Error: " + (ex is AggregateException ? ex.InnerException.Message : ex.Message));
                 }
+                _graph = null;
+                FormThread.Run(this, () => _start.Enabled = true);
             });
         }
 
         private void Report(string text)
         {
-            Action add = () => messages.Items.Add(text);
-            if (IsHandleCreated) BeginInvoke(add); else add();
+            FormThread.Run(this, () => messages.Items.Add(text));
         }
     }
 }
