@@ -23,14 +23,13 @@ namespace ScriptEngine
         private static readonly string _fileName = "dependency_graph.xml";
 
         /// <summary>
-        /// Keys are lower-cased "type:key+name" strings, built the same way when _orderDict is
-        /// filled.
+        /// Keys are lower-cased "type:name" strings, as AddObjectLevel builds them from
+        /// IDescriptor.ObjectName.
         /// </summary>
         Dictionary<string, int> _orderDict;
         
         /// <summary>
-        /// Layout is type name, then referencing id plus object name, then the objects it depends
-        /// on.
+        /// Layout is type name, then object name, then the objects it depends on.
         /// </summary>
         Dictionary<string, Dictionary<string, List<DependencyObject>>> _depends;
         Dictionary<string, Dictionary<string, List<DependencyObject>>> _compareDepends;
@@ -155,8 +154,8 @@ namespace ScriptEngine
                         string refType2 = reader.GetString(referencedTypeIndex);
                         string refName2 = string.Format("{0}{2}{1}", refSchema2, reader.GetString(referencedNameIndex).ToLower(), string.IsNullOrEmpty(refSchema2) ? "" : ".");
 
-                        // The referencing id is used as a prefix of the dictionary key, so objects
-                        // with the same name but different ids stay separate.
+                        // The referencing id is a prefix of the comparer's keys only: the levels
+                        // are keyed by name, the form in which dependencies name their objects.
                         string key = reader.GetValue(refIdIndex).ToString();
                         var t = reader.GetSqlInt32(linkTypeIndex);
                         var o = reader.GetSqlInt32(linkOrderIndex);
@@ -171,7 +170,7 @@ namespace ScriptEngine
                         // link type, and builds no levels.
                         if (!CreateForComparer)
                         {
-                            if (!AddDependency(refType, refName, refType2, refName2, lt, lo, key))
+                            if (!AddDependency(refType, refName, refType2, refName2, lt, lo, ""))
                                 throw new Exception("object " + refType + ":" + refName + " already has dependency on " + refType2 + ":" + refName2);
 
                             //check is it join
@@ -311,8 +310,6 @@ namespace ScriptEngine
             {
                 if (_depends.TryGetValue(item.TypeName, out dict))
                 {
-                    // Lookup uses the bare object name, while _depends keys carry the referencing
-                    // id prefix, so a match happens only when those strings coincide.
                     if (dict.TryGetValue(item.ObjectName, out nestedDeps))
                     {
                         int level = GetMaxLevel(nestedDeps);
@@ -487,8 +484,7 @@ namespace ScriptEngine
                     foreach (var item3 in item2.Value)
                     {
                         var list = item3.Value;
-                        // Dependants that share the same LinkOrder are ordered by their key, which
-                        // is the referencing id plus name.
+                        // Dependants that share the same LinkOrder are ordered by their name.
                         list.Sort((e, f) => { return e.ObjectName.CompareTo(f.ObjectName); });
                     }
                 }
@@ -558,9 +554,9 @@ namespace ScriptEngine
                             {
                                 string modName_ = joinDeps[i].TypeName;
                                 string objName_ = joinDeps[i].ObjectName;
-                                // Only dependants recorded against this exact src key are
-                                // redirected.
-                                if (objName_ == item.Key)
+                                // Only dependants that refer to this src object are redirected.
+                                List<DependencyObject> refs = GetDependensForObject(modName_, objName_);
+                                if (refs != null && refs.Any(e => e.TypeName == src && e.ObjectName == item.Key))
                                 {
                                     Dictionary<string, List<DependencyObject>> dependants;
                                     List<DependencyObject> l;
@@ -569,14 +565,14 @@ namespace ScriptEngine
                                         for (int j1 = 0; j1 < l.Count; j1++)
                                         {
                                             DependencyObject d = l[j1];
-                                            if (d.TypeName == src)
+                                            if (d.TypeName == src && d.ObjectName == item.Key)
                                             {
-                                                // Swap-remove does not keep order. After the swap,
-                                                // the element moved into index j1 is not checked
-                                                // again.
+                                                // Swap-remove does not keep order, so the element
+                                                // moved into index j1 is checked again.
                                                 l[j1] = l[l.Count - 1];
                                                 l[l.Count - 1] = d;
                                                 l.RemoveAt(l.Count - 1);
+                                                j1--;
                                             }
                                         }
 

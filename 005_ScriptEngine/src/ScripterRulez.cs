@@ -203,7 +203,8 @@ namespace ScriptEngine
         public string Login { get; set; }
         public string Password { get; set; }
         /// <summary>
-        /// "connect timeout=0" means wait indefinitely. CKDescriptorFactory copies this value as
+        /// A login means SQL authentication, no login the process identity. "connect timeout=0"
+        /// means wait indefinitely. CKDescriptorFactory copies this value as
         /// its command timeout, where 0 also means no limit.
         /// </summary>
         public string ConnectionString {
@@ -218,7 +219,7 @@ namespace ScriptEngine
                             "pooling=True;" +
                             "min pool size=0;max pool size=100;" +
                             "connect timeout=0;" +
-                            "integrated security=SSPI;" +
+                            "integrated security=" + (string.IsNullOrEmpty(Login) ? "SSPI" : "False") + ";" +
                             "packet size=8000";
             }
         }

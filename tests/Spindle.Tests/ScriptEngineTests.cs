@@ -1,20 +1,68 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using Ionic.Zip;
 using ScriptEngine;
 using ScriptEngine.ExecutionGraph;
 using ScriptEngine.ExecutionGraph.ScriptSaver;
 using ScriptEngine.Log;
+using ScriptEngine.SMO.Parser;
 using ScriptEngine.Templates;
 using Xunit;
 
 namespace Spindle.Tests
 {
-    public class ScriptEngineTests
+    public class ScriptEngineTests : IClassFixture<SqlServerFixture>
     {
+        readonly SqlServerFixture _sql;
+
+        public ScriptEngineTests(SqlServerFixture sql)
+        {
+            _sql = sql;
+        }
+
+        /// <summary>
+        /// Global data whose rows the test puts into the collections itself.
+        /// </summary>
+        class GivenGlobalData : IGlobalData
+        {
+            public Task LoadDataAsync(string connectionString)
+            {
+                return Task.FromResult(0);
+            }
+
+            public void UpdateData(string name, Dictionary<string, string> fields, Dictionary<string, Dictionary<string, List<string>>> collections)
+            {
+            }
+        }
+
+        /// <summary>
+        /// Hands the node its descriptors in place of a catalogue query.
+        /// </summary>
+        class GivenDescriptors : IDescriptorFactory
+        {
+            readonly IDescriptor[] _descriptors;
+
+            public GivenDescriptors(params IDescriptor[] descriptors)
+            {
+                _descriptors = descriptors;
+            }
+
+            public List<IDescriptor> Create(SqlConnection connection, ScriptFilter Filter)
+            {
+                return _descriptors.ToList();
+            }
+
+            public IDescriptor GetDescriptorPrototype()
+            {
+                return new SynonymDescriptor();
+            }
+        }
         [Fact]
         public void SynonymTemplateRendersWithAndWithoutTitle()
         {
@@ -30,6 +78,28 @@ namespace Spindle.Tests
             Assert.Equal("-- scripted" + Environment.NewLine + plain, template.Generate(fields, synonym.Collections));
             fields["Title"] = "";
             Assert.Equal(plain, template.Generate(fields, synonym.Collections));
+        }
+
+        [Fact]
+        public void SchemaAndTableTemplatesRenderValidClauses()
+        {
+            var globals = new[] { "Compressions", "Permissions", "ExtendedProperties", "IndexesMOCollection2014" }.ToDictionary(n => n, n => (IGlobalData)new GivenGlobalData());
+
+            var schema = new SchemaDescriptor { Name = "Sales", Auth = "dbo", Permissions = { "SELECT" }, PermissionsTo = { "reader" } };
+            string schemaScript = SchemaTemplateGenerator.Generate(new SchemaScriptOption { Permissions = true })[0].scriptTemplate.Generate(schema.Fields, schema.Collections, globals);
+            Assert.Contains("GRANT SELECT ON SCHEMA::[Sales] TO [reader] AS [dbo]", schemaScript);
+
+            var table = new TableDescriptor2014 { Schema = "dbo", Name = "T", FileGroup = "PRIMARY" };
+            foreach (var column in table.Collections["Fields"].Values)
+            {
+                column.Add("");
+            }
+            table.FieldNames[0] = "a";
+            table.FieldTypes[0] = "int";
+            var collections = table.Collections;
+            collections["dbo;T;"] = new Dictionary<string, List<string>> { { "DataCompression", new List<string> { "PAGE", "ROW" } }, { "PartitionNumber", new List<string> { "1", "2 TO 3" } } };
+            string tableScript = TableTemplateGenerator2014.Generate(new TableScriptOption2014())[0].scriptTemplate.Generate(table.Fields, collections, globals);
+            Assert.Contains("DATA_COMPRESSION = PAGE ON PARTITIONS (1)," + Environment.NewLine + "DATA_COMPRESSION = ROW ON PARTITIONS (2 TO 3)" + Environment.NewLine + ")", tableScript);
         }
 
         [Fact]
@@ -104,7 +174,15 @@ namespace Spindle.Tests
             ScriptingItem item = plan.Items.Single();
             Assert.False(item.UseTransaction);
             Assert.True(item.DeployInParallel);
-            Assert.Equal(" AND FullName like 'dbo.Order%' OR FullName not like 'x[_]y'", item.Filter.GenerateCondition("FullName"));
+            Assert.Equal(" AND (FullName like 'dbo.Order%' OR FullName not like 'x[_]y')", item.Filter.GenerateCondition("FullName"));
+
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, xml);
+            var rulez = new ScriptingPlanParser().Parse(file);
+            var login = new SqlConnectionStringBuilder(rulez.ConnectionString);
+            Assert.False(login.IntegratedSecurity);
+            Assert.Equal("sa", login.UserID);
+            File.Delete(file);
         }
 
         [Fact]
@@ -117,12 +195,17 @@ namespace Spindle.Tests
             files.Prepare();
             files.SaveScript(new SaveData { FileName = tableFile, Scripts = new List<string> { "CREATE TABLE T1 (a int)", "GO" } });
             Assert.Equal("CREATE TABLE T1 (a int)" + Environment.NewLine + "GO" + Environment.NewLine, File.ReadAllText(tableFile));
+            // Objects that map to one file share it, saved in parallel.
+            string shared = Path.Combine(root, "Views", "all.sql");
+            Parallel.For(0, 200, new ParallelOptions { MaxDegreeOfParallelism = files.MaxDegree }, i => files.SaveScript(new SaveData { FileName = shared, Scripts = new List<string> { "SELECT " + i } }));
+            Assert.Equal(200, File.ReadAllLines(shared).Length);
 
             string zipPath = Path.Combine(root, "scripts.zip");
             var zip = new ZipFileScripSaver(zipPath, true);
             zip.Prepare();
             zip.SaveScript(new SaveData { FileName = tableFile, Scripts = new List<string> { "CREATE TABLE T1 (a int)", "GO" } });
             zip.SaveScript(new SaveData { FileName = Path.Combine(root, "Views", "dbo.V1.sql"), Scripts = new List<string> { "CREATE VIEW V1 AS SELECT 1 a" } });
+            zip.SaveScript(new SaveData { FileName = Path.Combine(root, "Views", "dbo.V1.sql"), Scripts = new List<string> { "CREATE VIEW V2 AS SELECT 2 a" } });
             zip.CompleteAll();
             using (ZipFile archive = ZipFile.Read(zipPath))
             {
@@ -131,8 +214,46 @@ namespace Spindle.Tests
                 {
                     Assert.Equal("CREATE TABLE T1 (a int)" + Environment.NewLine + "GO", reader.ReadToEnd());
                 }
+                using (var reader = new StreamReader(archive["Views/dbo.V1.sql"].OpenReader()))
+                {
+                    Assert.Equal("CREATE VIEW V1 AS SELECT 1 a" + Environment.NewLine + "CREATE VIEW V2 AS SELECT 2 a", reader.ReadToEnd());
+                }
             }
             Directory.Delete(root, true);
+        }
+
+        [Fact]
+        public void ScriptingGoesOnPastFailuresAndCompletesItsOutput()
+        {
+            string dir = DeployEngineTests.NewFolder();
+            string cs = _sql.ConnectionString("Shop");
+            string zipPath = Path.Combine(dir, "scripts.zip");
+            // As Script Database plans it: every type of the server's group. Without the script
+            // archive the global data and every catalogue query fail.
+            ScriptingPlan plan = new TypeMapper().GetTypeGroupByVersion(SqlVersion.GetSqlVersion(cs)).CreateScriptingPlan();
+            plan.ConnectionString = cs;
+            plan.SaverType = SaverType.Zip;
+            plan.LogDir = dir;
+            plan.SetProperty("ZipFile", zipPath);
+            ExecutionGraph graph = ExecutionGraphCreator.Create(plan);
+            var errors = new ConcurrentQueue<string>();
+            graph.OnError = errors.Enqueue;
+            graph.ExecuteAsync().Wait();
+            Assert.Contains(errors, e => e.Contains("ScriptEngineUtils.dll"));
+            Assert.True(File.Exists(zipPath));
+
+            // A template that fails for an object faults the transform; what was saved is still zipped.
+            File.Delete(zipPath);
+            graph = new ExecutionGraph(new ZipFileScripSaver(zipPath, true), false) { ConnectionString = cs, LogDirectory = dir };
+            var item = new ScriptingItem { TypeName = "SYNONYM", Pattern = Path.Combine(dir, "${Schema}.${Name}.sql") };
+            var synonym = new SynonymDescriptor { Schema = "dbo", Name = "S1", BaseName = "[dbo].[T1]" };
+            graph.AddNode(1, new ExecutionNode(new GivenDescriptors(synonym), new List<ScriptTemplate> { new ScriptTemplate("${Missing}") }, item, new List<Tuple<string, string>>(), cs));
+            errors = new ConcurrentQueue<string>();
+            graph.OnError = errors.Enqueue;
+            graph.ExecuteAsync().Wait();
+            Assert.Contains("field ${Missing} is not found in input data", errors);
+            Assert.True(File.Exists(zipPath));
+            Directory.Delete(dir, true);
         }
 
         [Fact]

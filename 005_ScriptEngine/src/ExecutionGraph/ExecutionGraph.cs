@@ -256,8 +256,14 @@ using System.Threading.Tasks;
             }
 
             // Blocks the calling thread until all global data has finished loading, faulted or
-            // not.
-            Task.WaitAll(globalDataTasks);//need to complete loading of all global data before we can generate scripts
+            // not; the continuations above report the failures.
+            try
+            {
+                Task.WaitAll(globalDataTasks);//need to complete loading of all global data before we can generate scripts
+            }
+            catch (AggregateException)
+            {
+            }
 
             //will be run in parallel
             TransformBlock<TransformData, SaveData> transform = new TransformBlock<TransformData, SaveData>(
@@ -367,10 +373,24 @@ using System.Threading.Tasks;
                () =>
                {
                    // Blocks are completed in pipeline order: nodes stop posting, transform drains,
-                   // then the save block drains, so no item is lost.
+                   // then the save block drains. A faulted transform is reported, and what it
+                   // passed on is still saved and completed.
                    Task.WaitAll(tasks);
                    transform.Complete();
-                   transform.Completion.Wait();
+                   try
+                   {
+                       transform.Completion.Wait();
+                   }
+                   catch (AggregateException aex)
+                   {
+                       foreach (var e in aex.Flatten().InnerExceptions)
+                       {
+                           if (OnError != null)
+                           {
+                               OnError(e.Message);
+                           }
+                       }
+                   }
                    saveab.Complete();
                    saveab.Completion.Wait();
 

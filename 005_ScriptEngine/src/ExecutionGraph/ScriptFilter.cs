@@ -9,7 +9,7 @@ namespace ScriptEngine.ExecutionGraph
         private List<Tuple<string, bool>> filterItems;
 
         /// <summary>
-        /// Zero means GenerateCondition returns a bare " AND ", so callers should check this first.
+        /// Zero means GenerateCondition returns a bare " AND ()", so callers should check this first.
         /// </summary>
         public int CountRules
         {
@@ -33,13 +33,13 @@ namespace ScriptEngine.ExecutionGraph
         }
 
         /// <summary>
-        /// Returns a fragment to append after an existing WHERE; it always starts with " AND ".
+        /// Returns a fragment to append after an existing WHERE; it always starts with " AND (".
         /// </summary>
         public string GenerateCondition(string filteredParam)
         {
-            string condition = " AND ";
-            // ALL joins the rules with AND, anything else with OR; the rules are not wrapped in
-            // parentheses.
+            string condition = " AND (";
+            // ALL joins the rules with AND, anything else with OR; the rules are wrapped in
+            // parentheses, so OR does not bypass the existing conditions.
             string joinRule = m_joinRule == JoinRule.ALL ? " AND " : " OR ";
             for (int i = 0; i < filterItems.Count; ++i)
             {
@@ -54,13 +54,13 @@ namespace ScriptEngine.ExecutionGraph
                 // Confirm that we're using the right type of match in the script.
                 string matchType = filterItems[i].Item2 ? "not like" : "like";
 
-                // Example: the rules "a*" and "b" with JoinRule.ALL on "name" give " AND name like
-                // 'a%' AND name like 'b'".
+                // Example: the rules "a*" and "b" with JoinRule.ALL on "name" give " AND (name like
+                // 'a%' AND name like 'b')".
                 string c = filteredParam + " " + matchType + " '" + val + "'";
                 condition += c;
             }
 
-            return condition;
+            return condition + ")";
         }
 
         private string Escape(string str)

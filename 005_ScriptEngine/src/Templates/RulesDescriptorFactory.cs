@@ -29,7 +29,7 @@ namespace ScriptEngine.Templates
                     int nameOrdinal = reader.GetOrdinal("Name");
                     int schemaOrdinal = reader.GetOrdinal("Schema");
                     int ruleTextNameOrdinal = reader.GetOrdinal("Definition");
-                    int keyOrdinal = reader.GetOrdinal("Definition");
+                    int keyOrdinal = reader.GetOrdinal("Key");
 
                     while (reader.Read())
                     {

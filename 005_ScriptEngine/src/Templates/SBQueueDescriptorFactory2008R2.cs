@@ -22,8 +22,7 @@ namespace ScriptEngine.Templates
 			string sqlFilename = "get_sb_queue_2008r2.sql";
 			string sql = FileUtils.LoadFile(@"Templates\scripts\" + sqlFilename, where);
 
-			// Queues are keyed by Name alone, so two rows with the same name in different schemas
-			// merge into one descriptor, and the later row overwrites the first.
+			// Queues are keyed by schema and name, so rows of one queue merge into one descriptor.
 			Dictionary<string, IDescriptor> queues = new Dictionary< string, IDescriptor>();
 
 			using (SqlCommand command = new SqlCommand())
@@ -73,10 +72,10 @@ namespace ScriptEngine.Templates
 						}
 
 						IDescriptor queue;
-						if (!queues.TryGetValue(name, out queue))
+						if (!queues.TryGetValue(schema + ";" + name, out queue))
 						{
 							queue = new SBQueueDescriptor2008R2();
-							queues.Add(name, queue);
+							queues.Add(schema + ";" + name, queue);
 						}
 
 						((SBQueueDescriptor2008R2)queue).Name = name;

@@ -20,11 +20,11 @@ namespace ScriptEngine.Templates
         private static string CREATE = "CREATE SCHEMA [${Name}] AUTHORIZATION [${Auth}]" + Environment.NewLine + "GO" + Environment.NewLine;
 
         /// <summary>
-        /// One GRANT per permission, run AS the schema's own name.
+        /// One GRANT per permission, run AS the schema's owner.
         /// </summary>
         private static string GRANT =
 "${templ::if_cont_coll(${Permissions},${" + Environment.NewLine +
-"${templ::for(${Permissions},${GRANT ${Permission} ON SCHEMA::[${Name}] TO [${PermissionTo}] AS [${Name}]" + Environment.NewLine 
+"${templ::for(${Permissions},${GRANT ${Permission} ON SCHEMA::[${Name}] TO [${PermissionTo}] AS [${Auth}]" + Environment.NewLine 
 + "GO" + Environment.NewLine
 + "},${" + Environment.NewLine 
 + "})}})}";

@@ -21,39 +21,34 @@ namespace ScriptEngine.Templates
 
             var ret = new List<IDescriptor>();
 
-            // This using disposes the caller's connection when the method ends, so the connection
-            // cannot be reused after this call.
-            using (connection)
+            using (var query = new SqlCommand())
             {
-                using (var query = new SqlCommand())
+                query.Connection = connection;
+                query.CommandText = actualScript;
+                query.CommandType = System.Data.CommandType.Text;
+                query.CommandTimeout = connection.ConnectionTimeout;
+
+                using (var reader = query.ExecuteReader())
                 {
-                    query.Connection = connection;
-                    query.CommandText = actualScript;
-                    query.CommandType = System.Data.CommandType.Text;
-                    query.CommandTimeout = connection.ConnectionTimeout;
+                    int nameOrd = reader.GetOrdinal("Name");
+                    int schemaOrd = reader.GetOrdinal("Schema");
+                    int baseNameOrd = reader.GetOrdinal("BaseName");
+                    int keyOrd = reader.GetOrdinal("Key");
 
-                    using (var reader = query.ExecuteReader())
+                    while (reader.Read())
                     {
-                        int nameOrd = reader.GetOrdinal("Name");
-                        int schemaOrd = reader.GetOrdinal("Schema");
-                        int baseNameOrd = reader.GetOrdinal("BaseName");
-                        int keyOrd = reader.GetOrdinal("Key");
+                        var descriptor = new SynonymDescriptor();
+                        descriptor.Name = reader.GetString(nameOrd);
+                        descriptor.Schema = reader.GetString(schemaOrd);
+                        // BaseName is emitted verbatim after FOR, so the query must return it
+                        // already bracketed and qualified.
+                        descriptor.BaseName = reader.GetString(baseNameOrd);
+                        descriptor.Key = reader.GetString(keyOrd);
+                        ret.Add(descriptor);
 
-                        while (reader.Read())
-                        {
-                            var descriptor = new SynonymDescriptor();
-                            descriptor.Name = reader.GetString(nameOrd);
-                            descriptor.Schema = reader.GetString(schemaOrd);
-                            // BaseName is emitted verbatim after FOR, so the query must return it
-                            // already bracketed and qualified.
-                            descriptor.BaseName = reader.GetString(baseNameOrd);
-                            descriptor.Key = reader.GetString(keyOrd);
-                            ret.Add(descriptor);
-
-                        }
                     }
-
                 }
+
             }
             return ret;
         }

@@ -28,7 +28,7 @@ namespace ScriptEngine.Templates
         private static string TableCompression =
             "${templ::global(${Compressions},${${Schema};${Table};})}${templ::if_cont_coll(${${Schema};${Table};},${WITH\r\n(\r\n" +
             "${templ::for(${${Schema};${Table};},${DATA_COMPRESSION = ${DataCompression}${templ::if_cont_field_val(${PartitionNumber},${ ON PARTITIONS (${PartitionNumber})},${})}" +
-            "},${})}\r\n)\r\n" +
+            "},${,\r\n})}\r\n)\r\n" +
             "})}";
 
         private static string CREATETABLE2 = ") ON [${FileGroup}]${templ::if_cont_coll(${PartitionFields},${(${templ::for(${PartitionFields},${[${PartitionFieldName}]},${,})})})}${templ::if_cont_field_val(${TextImageInfo},${ ${TextImageInfo}},${})}" +

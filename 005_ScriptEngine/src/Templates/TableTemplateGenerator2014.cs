@@ -63,7 +63,7 @@ namespace ScriptEngine.Templates
         private static String TableCompression =
         "${templ::global(${Compressions},${${Schema};${Table};})}${templ::if_cont_coll(${${Schema};${Table};},${WITH" + Environment.NewLine +
         "(" + Environment.NewLine +
-        "${templ::for(${${Schema};${Table};},${DATA_COMPRESSION = ${DataCompression}${templ::if_cont_field_val(${PartitionNumber},${ ON PARTITIONS (${PartitionNumber})},${})}},${})}" + Environment.NewLine +
+        "${templ::for(${${Schema};${Table};},${DATA_COMPRESSION = ${DataCompression}${templ::if_cont_field_val(${PartitionNumber},${ ON PARTITIONS (${PartitionNumber})},${})}},${," + Environment.NewLine + "})}" + Environment.NewLine +
         ")" + Environment.NewLine +
         "})}";
 

@@ -40,13 +40,9 @@ namespace ScriptEngine.Templates
      
 
 
-            /// <summary>
-            /// The trailing "." inside the true branch is emitted literally after the closing
-            /// parenthesis of the WITH clause.
-            /// </summary>
             private static String MEMORYOPTIMIZED =
             "${templ::if_cont_field_val(${IsMemoryOptimized},${" + Environment.NewLine +
-                "WITH ( MEMORY_OPTIMIZED = ${IsMemoryOptimized} )}.${})}";
+                "WITH ( MEMORY_OPTIMIZED = ${IsMemoryOptimized} )},${})}";
 
 
 

@@ -18,8 +18,9 @@ namespace ScriptEngine.ExecutionGraph.ScriptSaver
             // CreateDirectory rejects.
             Directory.CreateDirectory( Path.GetDirectoryName( data.FileName ) );
             // Append mode makes objects that map to the same file name share that file, in
-            // whatever order they are saved.
+            // whatever order they are saved; the lock lets one save at a time open it.
             FileMode fileMode = FileMode.Append;
+            lock ( _writeLock )
             using ( FileStream fs = new FileStream( data.FileName, fileMode ) )
             {
                 // Writes UTF-16 with a byte order mark.
@@ -34,6 +35,8 @@ namespace ScriptEngine.ExecutionGraph.ScriptSaver
         }
 
         public int MaxDegree { get; private set; }
+
+        private readonly object _writeLock = new object();
 
         public void CompleteAll()
         {

@@ -50,12 +50,11 @@ namespace ScriptEngine.ExecutionGraph.ScriptSaver
                     builder.Append(data.Scripts[i]);
                 }
             }
-            // A second save to the same path prepends the earlier text with no separator between
-            // it and the new text.
+            // A second save to the same path puts the earlier text first, on its own line. The
+            // update may run more than once, so it leaves builder as it is.
             _scriptsToZip.AddOrUpdate(fileName, builder.ToString(), (key, value) => 
             {
-                builder.Insert(0, value);
-                return builder.ToString();
+                return value + Environment.NewLine + builder.ToString();
             });
         }
 
