@@ -346,9 +346,7 @@ namespace ScriptEngine
                 sb.Append("\t<Script level=\"");
                 sb.Append(_resultLevels[item].Level);
                 sb.Append("\" >");
-                // The path is written without XML escaping, so a path containing '&' or '<'
-                // produces a document ParseXML cannot read.
-                sb.Append(item);
+                sb.Append(System.Security.SecurityElement.Escape(item));
                 sb.AppendLine("</Script>");
             }
             sb.Append("</Scripts>");

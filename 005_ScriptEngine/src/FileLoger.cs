@@ -100,7 +100,7 @@ namespace ScriptEngine
                 this.Warning(Message);
                 if (IsShowOnConsole)
                 {
-                    Console.ForegroundColor = ConsoleColor.Red;
+                    Console.ForegroundColor = ConsoleColor.Yellow;
                     Console.WriteLine(Message);
                 }
             }

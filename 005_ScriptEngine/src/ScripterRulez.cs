@@ -226,10 +226,13 @@ namespace ScriptEngine
 
 
         /// <summary>
-        /// Missing keys give "" instead of throwing. GenerateFromNode treats "" as unset.
+        /// Missing keys give "" instead of throwing. GenerateFromNode treats "" as unset. The server
+        /// and database tokens follow ServerName and DataBase as they are now.
         /// </summary>
         public string GetValue(string key)
         {
+            m_dict["[ServerName]"] = ServerName;
+            m_dict["[DataBase]"] = DataBase;
             string result;
             if (!m_dict.TryGetValue(key, out result))
             {

@@ -113,9 +113,9 @@ using System.Threading.Tasks;
         /// </summary>
         public void CancelExecute()
         {
-            // Calling this before ExecuteAsync has created the logger throws
-            // NullReferenceException because _loger is still null.
-            _loger.LogWarning("Cancelation signal has been received.");
+            // Before ExecuteAsync has created the logger there is nothing to log to.
+            if (_loger != null)
+                _loger.LogWarning("Cancelation signal has been received.");
             _cts.Cancel();
         }
 
@@ -216,9 +216,9 @@ using System.Threading.Tasks;
                     {
                         try
                         {
-                            // A single empty script means every pass produced nothing, so no file
-                            // is written for that object.
-                            if (e.Scripts.Count == 1 && e.Scripts[0].Length == 0)
+                            // Empty scripts mean every pass produced nothing, so no file is
+                            // written for that object.
+                            if (e.Scripts.All(s => s.Length == 0))
                             {
                                 _loger.LogWarning("didn't save empty file: " + e.FileName);
                             }
@@ -239,6 +239,10 @@ using System.Threading.Tasks;
                         catch (Exception exp)
                         {
                             _loger.LogError(e.FileName + ":" + exp.Message);
+                            if (OnError != null)
+                            {
+                                OnError(e.FileName + ":" + exp.Message);
+                            }
                         }
                     }
                 },
@@ -412,6 +416,7 @@ using System.Threading.Tasks;
                        }
                        catch (Exception exp)
                        {
+                           _loger.LogError(exp.Message);
                            if (OnError != null)
                            {
                                OnError(exp.Message);

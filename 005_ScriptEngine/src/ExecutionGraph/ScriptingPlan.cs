@@ -315,8 +315,8 @@ namespace ScriptEngine.ExecutionGraph
             connection.SetAttributeValue("integratedsecurity", conBuilder.IntegratedSecurity ? "true" : "false");
             connection.SetAttributeValue("login", conBuilder.UserID);
             connection.SetAttributeValue("password", conBuilder.Password);
-            // Always writes 180 regardless of the timeout in ConnectionString.
-            connection.SetAttributeValue("ConnectTimeout", 180);
+            // Writes the timeout that ConnectionString names, else 180.
+            connection.SetAttributeValue("ConnectTimeout", conBuilder.ShouldSerialize("Connect Timeout") ? conBuilder.ConnectTimeout : 180);
             common.Add(connection);
             
             XElement title = new XElement("Title");
