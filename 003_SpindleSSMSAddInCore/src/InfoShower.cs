@@ -3,23 +3,24 @@ namespace SpindleSSMSAddInCore
 {
     public class InfoShower
     {
-        private UserControl1 _ms;
         public void Show(System.Windows.Forms.Control parent,string text)
         {
-            _ms = new UserControl1(text);
-            _ms.BackColor = System.Drawing.Color.LightCoral;
-            _ms.Top = _ms.Height;
-            _ms.Left = _ms.Height;
-            parent.Controls.Add(_ms);
-            _ms.Location = _ms.PointToClient(System.Windows.Forms.Cursor.Position);
-            var c = _ms.BackColor;
+            // Each call fades and removes its own box, also when it is shown again before an
+            // earlier box has faded.
+            UserControl1 ms = new UserControl1(text);
+            ms.BackColor = System.Drawing.Color.LightCoral;
+            ms.Top = ms.Height;
+            ms.Left = ms.Height;
+            parent.Controls.Add(ms);
+            ms.Location = parent.PointToClient(System.Windows.Forms.Cursor.Position);
+            var c = ms.BackColor;
             var d = System.Drawing.Color.Black;
             // The handler reads the captured c and d, so each repaint applies the latest faded
             // colors to the box and its label.
-            _ms.Paint += (sender,e) =>
+            ms.Paint += (sender,e) =>
             {
-                _ms.BackColor = System.Drawing.Color.FromArgb(c.A, c.R, c.G, c.B);
-                _ms.SetLabelColor(System.Drawing.Color.FromArgb(d.A, d.R, d.G, d.B));
+                ms.BackColor = System.Drawing.Color.FromArgb(c.A, c.R, c.G, c.B);
+                ms.SetLabelColor(System.Drawing.Color.FromArgb(d.A, d.R, d.G, d.B));
             };
             Task.Factory.StartNew(()=>
             {
@@ -31,10 +32,11 @@ namespace SpindleSSMSAddInCore
                     d = System.Drawing.Color.FromArgb(d.A - 5, d.R, d.G, d.B);
                     if (c.A == 0)
                     {
-                        parent.Controls.Remove(_ms);
-                        _ms = null;
+                        // The box belongs to the UI thread, so it is removed there.
+                        parent.BeginInvoke(new System.Action(() => parent.Controls.Remove(ms)));
                         return;
                     }
+                    parent.BeginInvoke(new System.Action(ms.Invalidate));
                     System.Threading.Thread.Sleep(15);
                 } while (true);
             });

@@ -62,6 +62,8 @@ namespace SpindleSSMSAddInCore
 
                         sl.SetDesktopLocation(Cursor.Position.X, Cursor.Position.Y);
                         sl.ShowDialog();
+                        // SelectedName is kept when the form is disposed.
+                        sl.Dispose();
 
                         if (!string.IsNullOrEmpty(sl.SelectedName))
                         {

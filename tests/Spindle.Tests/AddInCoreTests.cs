@@ -99,6 +99,26 @@ namespace Spindle.Tests
         }
 
         [Fact]
+        public void HintBoxesFadeAndLeaveTheirEditor()
+        {
+            using (var editor = new Form())
+            {
+                editor.Show();
+                var shower = new InfoShower();
+                shower.Show(editor, "Sorry, but we can't find anything");
+                shower.Show(editor, "Sorry, but we can't find anything");
+                Assert.Equal(2, editor.Controls.Count);
+                DateTime until = DateTime.Now.AddSeconds(10);
+                while (editor.Controls.Count > 0 && DateTime.Now < until)
+                {
+                    Application.DoEvents();
+                    System.Threading.Thread.Sleep(20);
+                }
+                Assert.Empty(editor.Controls);
+            }
+        }
+
+        [Fact]
         public void PickerReturnsTheLineAsAdded()
         {
             var picker = new ScriptList();
