@@ -175,8 +175,9 @@ using System.Threading.Tasks;
                         TaskContinuationOptions.NotOnFaulted);
 
                     // Load failures are reported but do not stop the run; templates that read that
-                    // global data may then fail in the transform block.
-                    task.ContinueWith((e) =>
+                    // global data may then fail in the transform block. The run waits for this
+                    // report, which is cancelled when the load succeeds.
+                    Task reported = task.ContinueWith((e) =>
                     {
                         foreach (var exp in e.Exception.InnerExceptions)
                         {
@@ -191,7 +192,7 @@ using System.Threading.Tasks;
                         }
                     },
                         TaskContinuationOptions.OnlyOnFaulted);
-                    globalDataTasks[i] = task;
+                    globalDataTasks[i] = reported;
                     ++i;
                 }
             }
@@ -260,7 +261,7 @@ using System.Threading.Tasks;
             }
 
             // Blocks the calling thread until all global data has finished loading, faulted or
-            // not; the continuations above report the failures.
+            // not, and its failures are reported.
             try
             {
                 Task.WaitAll(globalDataTasks);//need to complete loading of all global data before we can generate scripts
