@@ -58,8 +58,12 @@ namespace SpindleSSMSAddIn12
             VirtualPoint activePoint = objSelection.ActivePoint;
             EditPoint editPoint = activePoint.CreateEditPoint();
             // Moving to the start of the word before extending right makes the selection cover the
-            // whole word, not just the part after the caret.
-            editPoint.WordLeft();
+            // whole word, not just the part after the caret. At the start of a word (no word
+            // character before the caret) WordLeft would reach the word before, so it is skipped.
+            EditPoint before = activePoint.CreateEditPoint();
+            before.CharLeft();
+            if (System.Text.RegularExpressions.Regex.IsMatch(before.GetText(editPoint), @"^\w$"))
+                editPoint.WordLeft();
             objSelection.MoveToPoint(editPoint);
             objSelection.WordRight(true);
         }

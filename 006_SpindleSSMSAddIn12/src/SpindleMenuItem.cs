@@ -40,6 +40,7 @@ namespace SpindleSSMSAddIn12
             
             var scriptForm = new ScriptForm(database, connectionString);
             scriptForm.ShowDialog();
+            scriptForm.Dispose();
             scriptForm = null;
         }
 
@@ -50,6 +51,7 @@ namespace SpindleSSMSAddIn12
 
             var deployForm = new DeployForm(database, connectionString);
             deployForm.ShowDialog();
+            deployForm.Dispose();
             deployForm = null;
         }
 
@@ -60,6 +62,7 @@ namespace SpindleSSMSAddIn12
             {
                 RegisterForm frm = new RegisterForm();
                 frm.ShowDialog();
+                frm.Dispose();
                 frm = null;
             }
         }

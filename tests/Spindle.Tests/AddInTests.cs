@@ -91,22 +91,26 @@ namespace Spindle.Tests
         {
             TextBox editor = _host.ActiveEditor;
             editor.Text = "SELECT * FROM dbo.Orders WHERE 1 = 1";
-            editor.Select(editor.Text.IndexOf("Orders") + 2, 0);
             var target = (IDTCommandTarget)_host.AddIn;
             object varIn = null, varOut = null;
             bool handled = false;
 
-            string shown = null;
-            OnModal<Form>(() => target.Exec(ScriptObject, vsCommandExecOption.vsCommandExecOptionDoDefault, ref varIn, ref varOut, ref handled), box =>
+            // The caret inside the word, then at its start.
+            foreach (int offset in new[] { 2, 0 })
             {
-                shown = box.GetType().Name;
-                box.Close();
-            });
+                editor.Select(editor.Text.IndexOf("Orders") + offset, 0);
+                string shown = null;
+                OnModal<Form>(() => target.Exec(ScriptObject, vsCommandExecOption.vsCommandExecOptionDoDefault, ref varIn, ref varOut, ref handled), box =>
+                {
+                    shown = box.GetType().Name;
+                    box.Close();
+                });
 
-            Assert.True(handled);
-            Assert.Equal("Orders", editor.SelectedText);
-            // Scripting the object needs the hidden script archive; its error is shown in a message box.
-            Assert.Contains("MessageBox", shown);
+                Assert.True(handled);
+                Assert.Equal("Orders", editor.SelectedText);
+                // Scripting the object needs the hidden script archive; its error is shown in a message box.
+                Assert.Contains("MessageBox", shown);
+            }
 
             target.Exec(SsmsHost.ProgID + ".Other", vsCommandExecOption.vsCommandExecOptionDoDefault, ref varIn, ref varOut, ref handled);
             Assert.False(handled);

@@ -278,9 +278,19 @@ namespace SsmsStub
             return Proxies.Make<EditPoint>(new Dictionary<string, Func<object[], object>>
             {
                 { "get_AbsoluteCharOffset", a => position + 1 },
+                { "CharLeft", a => { position = Math.Max(0, position - 1); return null; } },
+                { "GetText", a =>
+                    {
+                        int other = ((EditPoint)a[0]).AbsoluteCharOffset - 1;
+                        return editor.Text.Substring(Math.Min(position, other), Math.Abs(position - other));
+                    } },
+                // As in the editor: to the start of the word before the point, past any spaces; a
+                // point inside a word goes to that word's start.
                 { "WordLeft", a =>
                     {
-                        while (position > 0 && IsWordChar(editor.Text[position - 1])) position--;
+                        while (position > 0 && char.IsWhiteSpace(editor.Text[position - 1])) position--;
+                        if (position > 0 && !IsWordChar(editor.Text[position - 1])) position--;
+                        else while (position > 0 && IsWordChar(editor.Text[position - 1])) position--;
                         return null;
                     } }
             });
