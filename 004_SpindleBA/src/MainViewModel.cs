@@ -343,8 +343,11 @@ namespace SpindleBA
         private void OnApplyComplete(object sender, ApplyCompleteEventArgs e)
         {
             // The view's state is set from the apply status: success gives Applied and anything
-            // else gives Failed.
-            this.State = Hresult.Succeeded(e.Status) ? InstallationState.Applied : InstallationState.Failed;
+            // else gives Failed, unless a 1223 error restored the state from before the apply.
+            if (this.State != this.PreApplyState)
+            {
+                this.State = Hresult.Succeeded(e.Status) ? InstallationState.Applied : InstallationState.Failed;
+            }
         }
 
         /// <summary>
@@ -792,8 +795,18 @@ namespace SpindleBA
                                 }
                                 MessageBoxResult result = MessageBoxResult.None;
                                 // Invoke blocks this engine callback until the dialog closes, so
-                                // the engine waits for the answer before it goes on.
-                                SpindleBA.View.Dispatcher.Invoke(new Action(() => result = MessageBox.Show(SpindleBA.View, e.ErrorMessage, "SPINDLE", msgbox, MessageBoxImage.Hand)));
+                                // the engine waits for the answer before it goes on. The lock is
+                                // let go meanwhile: Cancel takes it on the view's thread, which
+                                // this callback waits for.
+                                System.Threading.Monitor.Exit(this);
+                                try
+                                {
+                                    SpindleBA.View.Dispatcher.Invoke(new Action(() => result = MessageBox.Show(SpindleBA.View, e.ErrorMessage, "SPINDLE", msgbox, MessageBoxImage.Hand)));
+                                }
+                                finally
+                                {
+                                    System.Threading.Monitor.Enter(this);
+                                }
                                 // The low four bits of UIHint pick the buttons. Only hints 0, 1, 3
                                 // and 4 are mapped, and these equal the numeric values of
                                 // MessageBoxButton.OK, OKCancel, YesNoCancel and YesNo. For any
