@@ -37,6 +37,12 @@ namespace DeployEngine
         #endregion
 
         private AsyncLoger _loger;
+        private string _logPath;
+        private string _logFileMask;
+        /// <summary>
+        /// Set when a run has closed its log; the next DeployAll opens a new one.
+        /// </summary>
+        private bool _logClosed;
 
         private ScriptingPlan _plan;
 
@@ -86,6 +92,8 @@ namespace DeployEngine
         public SpindleDeployer2(string logPath = null, string logFileMask = null, Action<string> onComplete = null, Action<string> onError = null)
         {
             InitFields();
+            _logPath = logPath;
+            _logFileMask = logFileMask;
             _loger = new AsyncLoger(logPath, logFileMask);
             _cts = new CancellationTokenSource();
             if (onComplete != null)
@@ -155,6 +163,11 @@ namespace DeployEngine
         public void DeployAll(string scriptingPlanPath, string otherConnectionString = null)
         {
             InitFields();
+            if (_logClosed)
+            {
+                _loger = new AsyncLoger(_logPath, _logFileMask);
+                _logClosed = false;
+            }
             LoadScriptingPlan(scriptingPlanPath);
             DateTime beg = DateTime.Now;
 
@@ -318,6 +331,7 @@ namespace DeployEngine
             _loger.Log(Environment.NewLine + "Number of errors: " + _numerrors);
             _loger.Log(Environment.NewLine + "Done." + Environment.NewLine);
             _loger.Dispose();
+            _logClosed = true;
         }
 
         /// <summary>
@@ -388,8 +402,10 @@ namespace DeployEngine
 
         private void LoadScriptingPlan(string scriptingPlanPath)
         {
-            var sr = new StreamReader(scriptingPlanPath);
-            _plan = ScriptingPlan.ParseXML(sr);
+            using (var sr = new StreamReader(scriptingPlanPath))
+            {
+                _plan = ScriptingPlan.ParseXML(sr);
+            }
             if (OnRulezRead != null)
                 OnRulezRead(_plan);
 
@@ -439,6 +455,7 @@ namespace DeployEngine
                         con.State, con.DataSource, con.Database));
                 try
                 {
+                    con.Dispose();
                     con = new SqlConnection(_connectionBuilder.ConnectionString);
                     con.Open();
                 }
@@ -522,8 +539,8 @@ namespace DeployEngine
 
         /// <summary>
         /// Runs one script, inside a transaction if the plan item asks for it, rolling back on
-        /// failure. Returns false on failure. A script that reports failure counts as an error; an
-        /// exception is only logged and does not.
+        /// failure. Returns false on failure, and every failure counts as an error, also one that
+        /// is thrown.
         /// </summary>
         private bool DeployScript(SqlConnection con, List<string> scriptCommands, bool useTransaction, string filename, out string errorMsg)
         {
@@ -560,6 +577,7 @@ namespace DeployEngine
             {
                 if (tr != null) tr.Rollback();
                 _loger.LogError("Failed: " + filename + " " + e.Message);
+                IncrementErrors();
                 res = false;
             }
 
@@ -573,7 +591,7 @@ namespace DeployEngine
         private void IncrementErrors()
         {
             if (!_isDeploySecond)
-                _numerrors++;
+                Interlocked.Increment(ref _numerrors);
         }
 
         private void IncrementWarnings()
@@ -583,8 +601,8 @@ namespace DeployEngine
 
         private void IncrementCntScripts()
         {
-            // Interlocked because the parallel deployers increment this at the same time; the
-            // error counter is not incremented that way.
+            // Interlocked because the parallel deployers increment this at the same time, as
+            // they do the error counter.
             if (!_isDeploySecond)
                 Interlocked.Increment(ref _executeScriptCnt);
         }

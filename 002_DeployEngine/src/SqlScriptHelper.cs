@@ -293,10 +293,12 @@ namespace DeployEngine
         public static bool ExecuteScript(SqlTransaction transaction, List<string> scriptCommands, AsyncLoger loger, string sqlComandLabel, out string errorMsg)
         {
             CheckParameters(scriptCommands, transaction);
-            SqlCommand command = new SqlCommand();
-            command.Connection = transaction.Connection;
-            command.Transaction = transaction;
-            return InternalExecuteScript(command, scriptCommands, loger, sqlComandLabel, out errorMsg);
+            using (SqlCommand command = new SqlCommand())
+            {
+                command.Connection = transaction.Connection;
+                command.Transaction = transaction;
+                return InternalExecuteScript(command, scriptCommands, loger, sqlComandLabel, out errorMsg);
+            }
         }
         /// <summary>
         /// Executes the scriptCommands.
@@ -307,11 +309,13 @@ namespace DeployEngine
         public static bool ExecuteScript(SqlConnection connection, List<string> scriptCommands, AsyncLoger loger, string sqlComandLabel, out string errorMsg)
         {
             CheckParameters(scriptCommands, connection);
-            SqlCommand command = new SqlCommand();
-            command.Connection = connection;
-            // The connection timeout, in seconds, is reused as the command timeout.
-            command.CommandTimeout = connection.ConnectionTimeout;
-            return InternalExecuteScript(command, scriptCommands, loger, sqlComandLabel, out errorMsg);
+            using (SqlCommand command = new SqlCommand())
+            {
+                command.Connection = connection;
+                // The connection timeout, in seconds, is reused as the command timeout.
+                command.CommandTimeout = connection.ConnectionTimeout;
+                return InternalExecuteScript(command, scriptCommands, loger, sqlComandLabel, out errorMsg);
+            }
         }
 
         public static string GetScript(string resourceName)
@@ -322,9 +326,12 @@ namespace DeployEngine
             }
             Assembly a = Assembly.GetExecutingAssembly();
             {
-                // The resource name is prefixed with the assembly name; a resource that isn't
-                // found gives a null stream here.
+                // The resource name is prefixed with the assembly name.
                 Stream stream = a.GetManifestResourceStream(a.GetName().Name + "." + resourceName);
+                if (stream == null)
+                {
+                    throw new ArgumentException("resource " + resourceName + " is not found", "resourceName");
+                }
                 using (StreamReader streamReader = new StreamReader(stream))
                 {
                     return streamReader.ReadToEnd();

@@ -110,6 +110,11 @@ namespace Spindle.Tests
             deployer.DeployAll(plan, _sql.ConnectionString("ZipDb"));
 
             AssertDeployed(deployer, "ZipDb", completed);
+
+            // The same deployer runs again, with its counters and its log.
+            completed.Clear();
+            deployer.DeployAll(plan, _sql.ConnectionString("ZipDbAgain"));
+            AssertDeployed(deployer, "ZipDbAgain", completed);
         }
 
         [Fact]

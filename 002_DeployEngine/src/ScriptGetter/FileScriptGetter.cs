@@ -49,7 +49,8 @@ namespace DeployEngine.ScriptGetter
             String fileMask = pathDirs[pathDirs.Length - 1];
 
 
-            String dirMask = pathDirs[0];
+            // A mask with no folder part looks in the current directory.
+            String dirMask = pathDirs.Length > 1 ? pathDirs[0] : ".";
             for (int i = 1; i < pathDirs.Length - 1; ++i)
             {
                 dirMask = dirMask + @"\" + pathDirs[i];
@@ -113,12 +114,12 @@ namespace DeployEngine.ScriptGetter
                 {
                     // Directory.GetFiles matches on 8.3 short names too, so "*.sql" can also
                     // return "x.sqlx"; keeping only names that end with the text after the last
-                    // "*" drops those.
+                    // "*", in any letter case as the file system matches, drops those.
                     string[] parts = fileMask.Split(_maskSeparator);
                     if (parts.Length > 0)
                     {
                         res.AddRange(
-                            from p in Directory.GetFiles(path, fileMask) where p.EndsWith(parts[parts.Length - 1]) select p);
+                            from p in Directory.GetFiles(path, fileMask) where p.EndsWith(parts[parts.Length - 1], StringComparison.OrdinalIgnoreCase) select p);
                     }
                     else
                     {

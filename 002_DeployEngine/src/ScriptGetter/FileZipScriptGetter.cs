@@ -8,10 +8,10 @@ namespace DeployEngine.ScriptGetter
     public class FileZipScriptGetter : ZipScriptGetter
     {
         /// <summary>
-        /// Opens the file and keeps it open for as long as the getter lives.
+        /// Reads the file into memory, so it is not kept open while the getter lives.
         /// </summary>
         public FileZipScriptGetter(String zipPath)
-            : base(File.OpenRead(zipPath))
+            : base(new MemoryStream(File.ReadAllBytes(zipPath)))
         { }
     }
 }

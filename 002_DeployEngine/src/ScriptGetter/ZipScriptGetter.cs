@@ -66,7 +66,7 @@ namespace DeployEngine.ScriptGetter
 
         private Stream _stream;
         private ZipFile _zip;
-        List<String> _entryNames;
+        List<String> _entryNames = new List<String>();
 
         public List<string> GetFilesByMask(string pathMask, out bool needsort, out bool isRelative)
         {
@@ -83,7 +83,6 @@ namespace DeployEngine.ScriptGetter
                     .Replace(".", "\\.")
                     .Replace("*", @"[\w\.\s-]*") + 
                     "$");
-            // With an empty archive the entry list is never filled, so this throws.
             return _entryNames.Where(x => reg.IsMatch(x)).ToList();
         }
    
