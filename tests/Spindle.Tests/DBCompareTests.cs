@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using DBCompareEngine;
@@ -8,8 +10,15 @@ using Xunit;
 
 namespace Spindle.Tests
 {
-    public class DBCompareTests
+    public class DBCompareTests : IClassFixture<SqlServerFixture>
     {
+        readonly SqlServerFixture _sql;
+
+        public DBCompareTests(SqlServerFixture sql)
+        {
+            _sql = sql;
+        }
+
         static SaveData View(string name, string text)
         {
             var view = new ViewDescriptor { Schema = "dbo", Name = name };
@@ -47,10 +56,24 @@ namespace Spindle.Tests
             Assert.DoesNotContain("_sourceTitle", page);
             Assert.Contains("var BD = {list:{}};", page);
             Assert.Contains("BD.list[\"dbo.Changed\"]=[\"View\",0,[[{\"Op\":\"E\",\"Val\":\"CREATE VIEW dbo.Changed\"}],[{\"Op\":\"E\",\"Val\":\"AS SELECT \"},{\"Op\":\"D\",\"Val\":\"1\"},{\"Op\":\"I\",\"Val\":\"2\"},{\"Op\":\"E\",\"Val\":\" a\"}],", page);
-            Assert.Contains("BD.list[\"dbo.OnlySource\"]=[\"View\",1,[[{\"Op\":\"D\",\"Val\":\"CREATE VIEW dbo.OnlySource AS SELECT 1 a\"}],]];", page);
-            Assert.Contains("BD.list[\"dbo.OnlyTarget\"]=[\"View\",2,[[{\"Op\":\"I\",\"Val\":\"CREATE VIEW dbo.OnlyTarget AS SELECT 1 a\"}],]];", page);
+            Assert.Contains("BD.list[\"dbo.OnlySource\"]=[\"View\",1,[[{\"Op\":\"D\",\"Val\":\"CREATE VIEW dbo.OnlySource AS SELECT 1 a\"}]]];", page);
+            Assert.Contains("BD.list[\"dbo.OnlyTarget\"]=[\"View\",2,[[{\"Op\":\"I\",\"Val\":\"CREATE VIEW dbo.OnlyTarget AS SELECT 1 a\"}]]];", page);
             // Line endings alone are no change.
             Assert.DoesNotContain("dbo.Same", page);
+        }
+
+        [Fact]
+        public void CompareEndsInTheScriptingError()
+        {
+            Func<string, ScriptingPlan> plan = database => ScriptingPlan.ParseXML(new StringReader(
+                "<ScriptingPlan><Common><Connection server='127.0.0.1," + _sql.Server.Port + "' database='" + database + "' integratedsecurity='false' login='sa' password='pw'/>" +
+                "<SaverType>Files</SaverType><DependencyGraph>true</DependencyGraph></Common>" +
+                "<ScriptingItems><ScriptItem typename='VIEW' pattern='${Schema}.${View}.sql'><ScriptingOptions/></ScriptItem></ScriptingItems></ScriptingPlan>"));
+            string report = null;
+            // Without the script archive neither side can be scripted, which is no empty database.
+            var ex = Assert.ThrowsAny<Exception>(() => DBComparer.Compare(plan("ShopA"), plan("ShopB"), new XMLCompareDocGenerator(), ref report));
+            Assert.Contains("ScriptEngineUtils.dll", ex.Message);
+            Assert.Null(report);
         }
 
         [Fact]

@@ -90,12 +90,15 @@ namespace DBCompareEngine
         /// <summary>
         /// Scripts both plans concurrently, builds the report and returns its path through
         /// filename. filename is assigned only after both sides finished and the document was
-        /// built, so after an exception it keeps the caller's value.
+        /// built, so after an exception it keeps the caller's value. A scripting error on either
+        /// side ends the comparison with that error, since the side would look as if its objects
+        /// were missing.
         /// </summary>
         public static void Compare(ScriptingPlan left, ScriptingPlan right, ICompareDocGenerator gen, ref string filename)
         {
             ConcurrentQueue<SaveData> db1scripts = new ConcurrentQueue<SaveData>();
             ConcurrentQueue<SaveData> db2scripts = new ConcurrentQueue<SaveData>();
+            ConcurrentQueue<string> errors = new ConcurrentQueue<string>();
 
             List<SaveData> scripts1 = null;
             List<SaveData> scripts2 = null;
@@ -115,6 +118,7 @@ namespace DBCompareEngine
 
                 leftGraph_.DependencyGraph.SaveToFile = false;
                 leftGraph_.DependencyGraph.CreateForComparer = true;
+                leftGraph_.OnError = errors.Enqueue;
                 if (!string.IsNullOrEmpty(left.ConnectionString))
                 {
                     leftGraph_.ConnectionString = left.ConnectionString;
@@ -145,6 +149,7 @@ namespace DBCompareEngine
                 rightGraph_ = ExecutionGraphCreator.Create(right);
                 rightGraph_.DependencyGraph.SaveToFile = false;
                 rightGraph_.DependencyGraph.CreateForComparer = true;
+                rightGraph_.OnError = errors.Enqueue;
                 if (!string.IsNullOrEmpty(right.ConnectionString))
                 {
                     rightGraph_.ConnectionString = right.ConnectionString;
@@ -165,6 +170,11 @@ namespace DBCompareEngine
             // If either task throws, WaitAll throws an AggregateException and no report is
             // written.
             Task.WaitAll(compareTasks);
+            string error;
+            if (errors.TryPeek(out error))
+            {
+                throw new Exception(error);
+            }
 
             string result = GenerateDocument(scripts1, scripts2, gen);
 
@@ -560,12 +570,12 @@ namespace DBCompareEngine
         }
 
         /// <summary>
-        /// Append mode: an existing file at this path keeps its content and gets this added at the
-        /// end. Encoding.UTF8 writes a byte order mark at the start of a new file.
+        /// An existing file at this path, such as a report of the same second, is overwritten.
+        /// Encoding.UTF8 writes a byte order mark at the start of the file.
         /// </summary>
         private static void WriteFile(string name, string content)
         {
-            using (StreamWriter pw = new StreamWriter(name, true, Encoding.UTF8))
+            using (StreamWriter pw = new StreamWriter(name, false, Encoding.UTF8))
             {
                 pw.Write(content);
             }

@@ -377,6 +377,11 @@ namespace DBCompareEngine
 
                 sb.Append("]");
             }
+            else
+            {
+                // A line without text is an empty array, not a hole in the list of lines.
+                sb.Append("[]");
+            }
 
         }
 
@@ -493,7 +498,7 @@ namespace DBCompareEngine
 
 
 
-                if (i != _lines.Count)
+                if (i != _lines.Count - 1)
                 {
                     sb.Append(",");
                 }
