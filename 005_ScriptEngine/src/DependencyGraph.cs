@@ -553,31 +553,28 @@ namespace ScriptEngine
                                 string modName_ = joinDeps[i].TypeName;
                                 string objName_ = joinDeps[i].ObjectName;
                                 // Only dependants that refer to this src object are redirected.
-                                List<DependencyObject> refs = GetDependensForObject(modName_, objName_);
-                                if (refs != null && refs.Any(e => e.TypeName == src && e.ObjectName == item.Key))
+                                Dictionary<string, List<DependencyObject>> dependants;
+                                List<DependencyObject> l;
+                                if (_depends.TryGetValue(modName_, out dependants) && dependants.TryGetValue(objName_, out l)
+                                    && l.Any(e => e.TypeName == src && e.ObjectName == item.Key))
                                 {
-                                    Dictionary<string, List<DependencyObject>> dependants;
-                                    List<DependencyObject> l;
-                                    if (_depends.TryGetValue(modName_, out dependants) && dependants.TryGetValue(objName_, out l))
+                                    for (int j1 = 0; j1 < l.Count; j1++)
                                     {
-                                        for (int j1 = 0; j1 < l.Count; j1++)
+                                        DependencyObject d = l[j1];
+                                        if (d.TypeName == src && d.ObjectName == item.Key)
                                         {
-                                            DependencyObject d = l[j1];
-                                            if (d.TypeName == src && d.ObjectName == item.Key)
-                                            {
-                                                // Swap-remove does not keep order, so the element
-                                                // moved into index j1 is checked again.
-                                                l[j1] = l[l.Count - 1];
-                                                l[l.Count - 1] = d;
-                                                l.RemoveAt(l.Count - 1);
-                                                j1--;
-                                            }
+                                            // Swap-remove does not keep order, so the element
+                                            // moved into index j1 is checked again.
+                                            l[j1] = l[l.Count - 1];
+                                            l[l.Count - 1] = d;
+                                            l.RemoveAt(l.Count - 1);
+                                            j1--;
                                         }
+                                    }
 
-                                        for (int j1 = 0; j1 < dep_indexes.Count; j1++)
-                                        {
-                                            l.Add(m[dep_indexes[j1]]);
-                                        }
+                                    for (int j1 = 0; j1 < dep_indexes.Count; j1++)
+                                    {
+                                        l.Add(m[dep_indexes[j1]]);
                                     }
                                 }
                             }
