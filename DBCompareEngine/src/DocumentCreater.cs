@@ -12,7 +12,7 @@ namespace DBCompareEngine
 
         public DocumentCreater()
         {
-            _template = Resources.Comapare;
+            _template = Resources.Compare;
         }
 
         public void AddObjectList(String list)
@@ -20,7 +20,7 @@ namespace DBCompareEngine
             _template = _template.Replace("{_OBJECTLIST_}", list);
         }
 
-        public void AddDatatList(String data)
+        public void AddDataList(String data)
         {
             _template = _template.Replace("{_OBJECTDATA_}", data);
         }
@@ -71,22 +71,22 @@ namespace DBCompareEngine
         private Dictionary<String, List<HTMLCompareDocScript>> _storeScriptsUpdate = new Dictionary<String, List<HTMLCompareDocScript>>();
         private Dictionary<String, List<HTMLCompareDocScript>> _storeScriptsCreate = new Dictionary<String, List<HTMLCompareDocScript>>();
         private Dictionary<String, List<HTMLCompareDocScript>> _storeScriptsDrop = new Dictionary<String, List<HTMLCompareDocScript>>();
-        private Dictionary<String, int> _summuryCount = new Dictionary<String, int>();
-        private Dictionary<String, Dictionary<String, int>> _detailedSummuryCount = new Dictionary<String, Dictionary<String, int>>();
+        private Dictionary<String, int> _summaryCount = new Dictionary<String, int>();
+        private Dictionary<String, Dictionary<String, int>> _detailedSummaryCount = new Dictionary<String, Dictionary<String, int>>();
         private String _sourceTitle;
         private String _targetTitle;
         private int _maxSize;
 
-        public HTMLCompareDocGenerator(String Source, String Targer)
+        public HTMLCompareDocGenerator(String Source, String Target)
         {
 
             _title = "Comapare 2 DB. Date: " + DateTime.Now.ToString() ;
-            _compareInfo = NewLine(Big("Source: " + Source), Big("Target: " + Targer));
+            _compareInfo = NewLine(Big("Source: " + Source), Big("Target: " + Target));
             _sourceTitle = Source;
-            _targetTitle = Targer;
-            _summuryCount.Add(DiffType.Update.ToString(), 0);
-            _summuryCount.Add(DiffType.Create.ToString(), 0);
-            _summuryCount.Add(DiffType.Drop.ToString(), 0);
+            _targetTitle = Target;
+            _summaryCount.Add(DiffType.Update.ToString(), 0);
+            _summaryCount.Add(DiffType.Create.ToString(), 0);
+            _summaryCount.Add(DiffType.Drop.ToString(), 0);
 
         }
 
@@ -110,7 +110,7 @@ namespace DBCompareEngine
                 store.Add(scriptType, list);
             }
 
-            _summuryCount[diffType.ToString()]++;
+            _summaryCount[diffType.ToString()]++;
 
             IncStat(scriptType, diffType.ToString());
             _maxSize += newScript.DocSize;
@@ -177,13 +177,13 @@ namespace DBCompareEngine
         {
             Dictionary<String, int> detailed;
 
-            if (!_detailedSummuryCount.TryGetValue(type, out detailed))
+            if (!_detailedSummaryCount.TryGetValue(type, out detailed))
             {
                 detailed = new Dictionary<string, int>();
                 detailed.Add(DiffType.Update.ToString(), 0);
                 detailed.Add(DiffType.Create.ToString(), 0);
                 detailed.Add(DiffType.Drop.ToString(), 0);
-                _detailedSummuryCount.Add(type, detailed);
+                _detailedSummaryCount.Add(type, detailed);
             }
 
             detailed[diffType]++;
@@ -200,7 +200,7 @@ namespace DBCompareEngine
 
             s = CreateRow(header) + CreateRow(headerObjectType);
 
-            foreach (var currentDictionary in _detailedSummuryCount)
+            foreach (var currentDictionary in _detailedSummaryCount)
             {
                 String objectType = CreateCellMd2(currentDictionary.Key);
 
@@ -219,9 +219,9 @@ namespace DBCompareEngine
         {
             String s;
             String sumHeader = CreateCellMd1("Summary");
-            String sumUpdate = CreateCellMd1("Update: ") + CreateCellMd1(_summuryCount[DiffType.Update.ToString()].ToString());
-            String sumCreate = CreateCellMd1("Create: ") + CreateCellMd1(_summuryCount[DiffType.Create.ToString()].ToString());
-            String sumDrop = CreateCellMd1("Drop: ") + CreateCellMd1(_summuryCount[DiffType.Drop.ToString()].ToString());
+            String sumUpdate = CreateCellMd1("Update: ") + CreateCellMd1(_summaryCount[DiffType.Update.ToString()].ToString());
+            String sumCreate = CreateCellMd1("Create: ") + CreateCellMd1(_summaryCount[DiffType.Create.ToString()].ToString());
+            String sumDrop = CreateCellMd1("Drop: ") + CreateCellMd1(_summaryCount[DiffType.Drop.ToString()].ToString());
             
 
             s = CreateRow(sumHeader) + CreateRow(sumUpdate) +
@@ -565,7 +565,7 @@ namespace DBCompareEngine
             int si = inputName.IndexOf(':');
 
             int si2 = si + 1;
-            Name = inputName.Substring(0 + si2, inputName.Length - si2);
+            Name = inputName.Substring(si2, inputName.Length - si2);
         }
 
         public int DocSize

@@ -8,11 +8,11 @@ namespace DBCompareEngine.Properties
     internal static class Resources
     {
         /// <summary>
-        /// The compare report page (Comapare.html) that DocumentCreater fills.
+        /// The compare report page (Compare.html) that DocumentCreater fills.
         /// </summary>
-        internal static string Comapare
+        internal static string Compare
         {
-            get { return Load("Comapare.html"); }
+            get { return Load("Compare.html"); }
         }
 
         internal static string jquery_min
