@@ -43,13 +43,13 @@ namespace DBCompareEngine
         /// </summary>
         public static void Cancel()
         {
-            ExecutionGraph leftGraph__cpy = leftGraph_;
-            ExecutionGraph rightGraph__cpy = rightGraph_;
+            ExecutionGraph leftGraph = leftGraph_;
+            ExecutionGraph rightGraph = rightGraph_;
 
-            if (leftGraph__cpy != null)
-                leftGraph__cpy.CancelExecute();
-            if (rightGraph__cpy != null)
-                rightGraph__cpy.CancelExecute();
+            if (leftGraph != null)
+                leftGraph.CancelExecute();
+            if (rightGraph != null)
+                rightGraph.CancelExecute();
         }
 
         /// <summary>
@@ -111,8 +111,6 @@ namespace DBCompareEngine
             // Each side gets its own long-running task because scripting blocks on Wait below.
             compareTasks[0] = Task.Factory.StartNew(() =>
             {
-                DateTime started = DateTime.Now;
-
                 // Stored in the static field before executing so Cancel can stop it.
                 leftGraph_ = ExecutionGraphCreator.Create(left);
 
@@ -144,8 +142,6 @@ namespace DBCompareEngine
 
             compareTasks[1] = Task.Factory.StartNew(() =>
             {
-                DateTime started = DateTime.Now;
-
                 rightGraph_ = ExecutionGraphCreator.Create(right);
                 rightGraph_.DependencyGraph.SaveToFile = false;
                 rightGraph_.DependencyGraph.CreateForComparer = true;
@@ -187,7 +183,7 @@ namespace DBCompareEngine
         /// <summary>
         /// Grouping the script belonging to a top type and ordering by LinkOrder
         /// </summary>
-        private static List<SaveData> ToList(ConcurrentQueue<SaveData> db1scripts, DependencyGraph dGraph)
+        private static List<SaveData> ToList(ConcurrentQueue<SaveData> scripts, DependencyGraph dGraph)
         {
             List<SaveData> resList = new List<SaveData>();
             List<Tuple<SaveData, DependencyObject>> nonTopList = new List<Tuple<SaveData, DependencyObject>>();
@@ -200,7 +196,7 @@ namespace DBCompareEngine
 
             // First pass collects every top-level script into its own group before any dependent
             // is attached, since a dependent may be dequeued before its parent.
-            while (db1scripts.TryDequeue(out saveData))
+            while (scripts.TryDequeue(out saveData))
             {
                 // Strips the "TypeName:" prefix and lowercases, e.g. "VIEW:dbo.V1" with type
                 // "VIEW" becomes "dbo.v1". That form is the key in the per-type dictionary.
@@ -398,20 +394,20 @@ namespace DBCompareEngine
                     // Ends false exactly when some INSERT or DELETE holds non-whitespace text.
                     // Identical objects, and objects whose changes are all whitespace, are left
                     // out of the report.
-                    bool scriptHasDiffs = true;
+                    bool onlyWhitespaceDiffs = true;
 
                     for (int i = 0; i < diffList.Count; i++)
                     {
                         DiffMatchPatch.Diff diff = diffList[i];
                         if (diff.operation != DiffMatchPatch.Operation.EQUAL && diff.text.Trim() != "")
                         {
-                            scriptHasDiffs = false;
+                            onlyWhitespaceDiffs = false;
                             break;
                         }
 
                     }
 
-                    if (!scriptHasDiffs)
+                    if (!onlyWhitespaceDiffs)
                     {
                         ICompareDocScript cds = gen.AddScript(TypeName2HTMLTypeName(typeName), DiffType.Update);
                         cds.SetName(name);
