@@ -10,7 +10,7 @@ namespace DeployEngine
         /// Выполняет деплой всех скриптов для всех баз, на которых настроено обновление
         /// последнего
         /// </summary>
-        void DeployAll(string rulezPath, string otherDBName = null);
+        void DeployAll(string scriptingPlanPath, string otherConnectionString = null);
 
         /// <summary>
         /// Counters from the last deploy run.

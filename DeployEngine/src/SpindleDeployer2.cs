@@ -171,7 +171,7 @@ namespace DeployEngine
             LoadScriptingPlan(scriptingPlanPath);
             DateTime beg = DateTime.Now;
 
-            CreateAncCheckConnection(otherConnectionString);
+            CreateAndCheckConnection(otherConnectionString);
 
             _loger.Log("Server name: " + _connectionBuilder.DataSource + " db name:" + _connectionBuilder.InitialCatalog);
 
@@ -264,8 +264,8 @@ namespace DeployEngine
                         _loger.Log("Start loading files for level " + scriptQueues.Key);
 
                         var scripts = new BlockingCollection<ScriptInfo>();
-                        var taskRealer = LoadParallelFiles(scriptQueues.Value, scripts);
-                        Task.WaitAll(taskRealer); // wait untill parallel are loaded (not deployed)
+                        var loadTasks = LoadParallelFiles(scriptQueues.Value, scripts);
+                        Task.WaitAll(loadTasks); // wait untill parallel are loaded (not deployed)
                         scripts.CompleteAdding();
 
                         filesContent.Add(new Tuple<int, BlockingCollection<ScriptInfo>, ScriptQueue>(scriptQueues.Key, scripts, scriptQueues.Value));
@@ -364,7 +364,7 @@ namespace DeployEngine
         /// given string leaves them empty, then opens and closes a connection so a bad target fails
         /// before any script runs.
         /// </summary>
-        private void CreateAncCheckConnection(string otherConnectionString)
+        private void CreateAndCheckConnection(string otherConnectionString)
         {
             _connectionBuilder = new SqlConnectionStringBuilder(otherConnectionString ??
                 _plan.ConnectionString);

@@ -290,14 +290,14 @@ namespace DeployEngine
         /// The command joins the given transaction, and the connection's own timeout is not
         /// applied.
         /// </summary>
-        public static bool ExecuteScript(SqlTransaction transaction, List<string> scriptCommands, AsyncLoger loger, string sqlComandLabel, out string errorMsg)
+        public static bool ExecuteScript(SqlTransaction transaction, List<string> scriptCommands, AsyncLoger loger, string sqlCommandLabel, out string errorMsg)
         {
             CheckParameters(scriptCommands, transaction);
             using (SqlCommand command = new SqlCommand())
             {
                 command.Connection = transaction.Connection;
                 command.Transaction = transaction;
-                return InternalExecuteScript(command, scriptCommands, loger, sqlComandLabel, out errorMsg);
+                return InternalExecuteScript(command, scriptCommands, loger, sqlCommandLabel, out errorMsg);
             }
         }
         /// <summary>
@@ -306,7 +306,7 @@ namespace DeployEngine
         /// <param name="connection"></param>
         /// <param name="scriptCommands"></param>
         /// <returns>True if all commands succeeded, false otherwise.</returns>
-        public static bool ExecuteScript(SqlConnection connection, List<string> scriptCommands, AsyncLoger loger, string sqlComandLabel, out string errorMsg)
+        public static bool ExecuteScript(SqlConnection connection, List<string> scriptCommands, AsyncLoger loger, string sqlCommandLabel, out string errorMsg)
         {
             CheckParameters(scriptCommands, connection);
             using (SqlCommand command = new SqlCommand())
@@ -314,7 +314,7 @@ namespace DeployEngine
                 command.Connection = connection;
                 // The connection timeout, in seconds, is reused as the command timeout.
                 command.CommandTimeout = connection.ConnectionTimeout;
-                return InternalExecuteScript(command, scriptCommands, loger, sqlComandLabel, out errorMsg);
+                return InternalExecuteScript(command, scriptCommands, loger, sqlCommandLabel, out errorMsg);
             }
         }
 

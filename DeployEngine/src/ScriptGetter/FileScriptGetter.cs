@@ -56,35 +56,35 @@ namespace DeployEngine.ScriptGetter
                 dirMask = dirMask + @"\" + pathDirs[i];
             }
 
-            String[] dirMaskis = dirMask.Split(_dirSeparator);
+            String[] dirMasks = dirMask.Split(_dirSeparator);
 
             // A leading "." is replaced by the current directory, so relative masks resolve
             // against it.
-            if (dirMaskis[0] == ".")
+            if (dirMasks[0] == ".")
             {
-                dirMaskis[0] = Directory.GetCurrentDirectory();
+                dirMasks[0] = Directory.GetCurrentDirectory();
             }
 
             String currPath = "";
 
-            int posWASmask = -1;
-            for (int i = 0; i < dirMaskis.Length; ++i)
+            int firstMaskPos = -1;
+            for (int i = 0; i < dirMasks.Length; ++i)
             {
-                if (dirMaskis[i].Contains("*"))
+                if (dirMasks[i].Contains("*"))
                 {
-                    posWASmask = i;
+                    firstMaskPos = i;
                     break;
                 }
-                currPath += dirMaskis[i] + @"\";
+                currPath += dirMasks[i] + @"\";
             }
 
             List<String> currPaths = new List<string>();
 
-            if (posWASmask == -1)
+            if (firstMaskPos == -1)
             {//no mask for directory
                 // With no wildcard in the folders, the single literal path is searched and the
                 // expansion loop below does nothing.
-                posWASmask = dirMaskis.Length;
+                firstMaskPos = dirMasks.Length;
                 currPaths.Add(currPath);
             }
             else
@@ -95,15 +95,15 @@ namespace DeployEngine.ScriptGetter
                 // comes back without an error.
                 if (Directory.Exists(currPath))
                 {
-                    currPaths = new List<string>(GetDirectories(currPath, dirMaskis[posWASmask]));
+                    currPaths = new List<string>(GetDirectories(currPath, dirMasks[firstMaskPos]));
                 }
             }
-            for (int i = posWASmask + 1; i < dirMaskis.Length; ++i)
+            for (int i = firstMaskPos + 1; i < dirMasks.Length; ++i)
             {
                 List<String> newPaths = new List<string>();
                 foreach (String path in currPaths)
                 {
-                    newPaths.AddRange(GetDirectories(path, dirMaskis[i]));
+                    newPaths.AddRange(GetDirectories(path, dirMasks[i]));
                 }
                 currPaths = newPaths;
             }
