@@ -7,7 +7,7 @@ namespace SpindleSSMSAddInCore
         {
             // Each call fades and removes its own box, also when it is shown again before an
             // earlier box has faded.
-            UserControl1 ms = new UserControl1(text);
+            HintBox ms = new HintBox(text);
             ms.BackColor = System.Drawing.Color.LightCoral;
             ms.Top = ms.Height;
             ms.Left = ms.Height;

@@ -38,7 +38,7 @@ namespace SpindleSSMSAddInCore
             // entry.
             if (!string.IsNullOrEmpty(objectName))
             {
-                var st1 = DateTime.Now;
+                var start = DateTime.Now;
                 string connectionString = addin.ConnectionString;
                 ScriptEngine.ExecutionGraph.SingleScripter scripter = new ScriptEngine.ExecutionGraph.SingleScripter(connectionString);
 
@@ -81,7 +81,7 @@ namespace SpindleSSMSAddInCore
                 {
                     IDocumentWrapper outputDoc = addin.CreateDocument();
                     var end = DateTime.Now;
-                    ts = end - st1;
+                    ts = end - start;
                     outputDoc.Text = text;
                 }
                 else addin.ShowInfo("Sorry, but we can't find anything");

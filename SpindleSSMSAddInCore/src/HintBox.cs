@@ -6,11 +6,11 @@ namespace SpindleSSMSAddInCore
     /// <summary>
     /// The hint box of InfoShower: one label with the text, whose colour fades with the box.
     /// </summary>
-    public class UserControl1 : UserControl
+    public class HintBox : UserControl
     {
         private readonly Label _label;
 
-        public UserControl1(string text)
+        public HintBox(string text)
         {
             _label = new Label { Text = text, Dock = DockStyle.Fill, TextAlign = ContentAlignment.MiddleCenter };
             Controls.Add(_label);
