@@ -107,8 +107,6 @@ namespace SpindleBA
             {
                 if (this.version == null)
                 {
-                    Assembly asm = Assembly.GetExecutingAssembly();
-                    FileVersionInfo info = FileVersionInfo.GetVersionInfo(asm.Location);
                     this.version = "v1.1.3.1";
                 }                
                 return this.version;
@@ -753,7 +751,7 @@ namespace SpindleBA
                     // Error code 1223 during apply is not shown as a failure. The state returns to
                     // the one saved in PlanComplete, so the buttons that state enables come back
                     // and the user can start again.
-                    if (InstallationState.Applying == this.State && 1223 == e.ErrorCode)
+                    if (InstallationState.Applying == this.State && (int)Error.UserCancelled == e.ErrorCode)
                     {
                         this.State = this.PreApplyState;
                     }
