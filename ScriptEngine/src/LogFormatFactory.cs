@@ -11,7 +11,7 @@ namespace ScriptEngine
         static public ILogFormat CreateHTML()
         { 
             // Each call returns a new formatter instance. No instance is shared between callers.
-            return new HTMLFrormat();
+            return new HTMLFormat();
         }
 
         /// <summary>

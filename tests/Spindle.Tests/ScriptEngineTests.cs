@@ -201,7 +201,7 @@ namespace Spindle.Tests
             Assert.Equal(200, File.ReadAllLines(shared).Length);
 
             string zipPath = Path.Combine(root, "scripts.zip");
-            var zip = new ZipFileScripSaver(zipPath, true);
+            var zip = new ZipFileScriptSaver(zipPath, true);
             zip.Prepare();
             zip.SaveScript(new SaveData { FileName = tableFile, Scripts = new List<string> { "CREATE TABLE T1 (a int)", "GO" } });
             zip.SaveScript(new SaveData { FileName = Path.Combine(root, "Views", "dbo.V1.sql"), Scripts = new List<string> { "CREATE VIEW V1 AS SELECT 1 a" } });
@@ -244,7 +244,7 @@ namespace Spindle.Tests
 
             // A template that fails for an object faults the transform; what was saved is still zipped.
             File.Delete(zipPath);
-            graph = new ExecutionGraph(new ZipFileScripSaver(zipPath, true), false) { ConnectionString = cs, LogDirectory = dir };
+            graph = new ExecutionGraph(new ZipFileScriptSaver(zipPath, true), false) { ConnectionString = cs, LogDirectory = dir };
             var item = new ScriptingItem { TypeName = "SYNONYM", Pattern = Path.Combine(dir, "${Schema}.${Name}.sql") };
             var synonym = new SynonymDescriptor { Schema = "dbo", Name = "S1", BaseName = "[dbo].[T1]" };
             graph.AddNode(1, new ExecutionNode(new GivenDescriptors(synonym), new List<ScriptTemplate> { new ScriptTemplate("${Missing}") }, item, new List<Tuple<string, string>>(), cs));

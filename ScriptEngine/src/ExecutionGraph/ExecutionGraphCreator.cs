@@ -102,11 +102,11 @@ using System.Reflection;
                     return new FilesScriptSaver(plan.RemoveOutput, outputDir.Item2);
 
                 case SaverType.Zip:
-                    Tuple<string, string> tzipFile = plan.GetProperty("ZipFile");
+                    Tuple<string, string> zipFileTuple = plan.GetProperty("ZipFile");
                     // Without a "ZipFile" property the archive is "scripts.zip", relative to the
                     // current directory.
-                    string zipFile = tzipFile == null ? "scripts.zip" : tzipFile.Item2;
-                    return new ZipFileScripSaver(zipFile, plan.RemoveOutput);
+                    string zipFile = zipFileTuple == null ? "scripts.zip" : zipFileTuple.Item2;
+                    return new ZipFileScriptSaver(zipFile, plan.RemoveOutput);
 
                 case SaverType.DropBox:
                     Tuple<string, string> dropBoxZipTuple = plan.GetProperty("ZipFile");
@@ -160,8 +160,8 @@ using System.Reflection;
                     new object[] { convertedValue });
             }
 
-            Assembly asemblyTemplate = Assembly.Load(typeInfo.TemplateGeneratorAssemblyName);
-            Type templateGeneratorClass = asemblyTemplate.GetType(typeInfo.TemplateGeneratorTypeName);
+            Assembly templateAssembly = Assembly.Load(typeInfo.TemplateGeneratorAssemblyName);
+            Type templateGeneratorClass = templateAssembly.GetType(typeInfo.TemplateGeneratorTypeName);
 
             // The generator type must expose a static "Generate" that takes the options object and
             // returns List<Pass>.

@@ -4,12 +4,12 @@ namespace ScriptEngine.ExecutionGraph.ScriptSaver
 {
     public class FilesScriptSaver: IScriptSaver
     {
-        public FilesScriptSaver( bool removeOutpuDir, string outputDir )
+        public FilesScriptSaver( bool removeOutputDir, string outputDir )
         {
             // The save block runs up to 4 saves in parallel.
             MaxDegree = 4;
             _outputDirectory = outputDir;
-            _removeOutputDirectory = removeOutpuDir;
+            _removeOutputDirectory = removeOutputDir;
         }
 
         public void SaveScript( SaveData data )

@@ -6,13 +6,13 @@ using System.IO;
 
 namespace ScriptEngine.ExecutionGraph.ScriptSaver
 {
-    public class ZipFileScripSaver : ZipScriptSaver
+    public class ZipFileScriptSaver : ZipScriptSaver
     {
-        private string _outpuPath;
+        private string _outputPath;
 
-        public ZipFileScripSaver(string path, bool removeIfExists) : base(path, removeIfExists)
+        public ZipFileScriptSaver(string path, bool removeIfExists) : base(path, removeIfExists)
         {
-            _outpuPath = path;
+            _outputPath = path;
         }
 
         public override void SaveStream(MemoryStream stream)
@@ -20,7 +20,7 @@ namespace ScriptEngine.ExecutionGraph.ScriptSaver
             // Creates the folder from the path given to the constructor; File.Create then
             // overwrites any existing file.
             Directory.CreateDirectory(_rootDir);
-            using (Stream outStream = File.Create(_outpuPath))
+            using (Stream outStream = File.Create(_outputPath))
             {
                 stream.CopyTo(outStream);
             }
@@ -32,7 +32,7 @@ namespace ScriptEngine.ExecutionGraph.ScriptSaver
             if (_removeIfExists)
             {
                 // File.Delete does nothing if the file is absent.
-                File.Delete(_outpuPath);
+                File.Delete(_outputPath);
             }
         }
     }

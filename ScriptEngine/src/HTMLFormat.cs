@@ -7,7 +7,7 @@ namespace ScriptEngine
     /// <summary>
     /// HTML file format class
     /// </summary>
-    public sealed class HTMLFrormat : ILogFormat
+    public sealed class HTMLFormat : ILogFormat
     {
         /// <summary>
         /// Start message formatting: html header, 
