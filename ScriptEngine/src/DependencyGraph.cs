@@ -105,8 +105,8 @@ namespace ScriptEngine
                 TypeName = d.ObjectName
             };
             // Each script path may be registered only once, so a duplicate path is an error.
-            bool isSucess = _resultLevels.TryAdd(path, data);
-            if (!isSucess)
+            bool isSuccess = _resultLevels.TryAdd(path, data);
+            if (!isSuccess)
                 throw new Exception("path " + path + " is already exist in dependency graph");
         }
 
@@ -160,17 +160,17 @@ namespace ScriptEngine
                         var t = reader.GetSqlInt32(linkTypeIndex);
                         var o = reader.GetSqlInt32(linkOrderIndex);
 
-                        int? lt = default(int?);
-                        int? lo = default(int?);
+                        int? linkType = null;
+                        int? linkOrder = null;
                         if (!t.IsNull)
-                            lt = t.Value;
+                            linkType = t.Value;
                         if (!o.IsNull)
-                            lo = o.Value;
+                            linkOrder = o.Value;
                         // The comparer mode collects only edges to top-level types that carry a
                         // link type, and builds no levels.
                         if (!CreateForComparer)
                         {
-                            if (!AddDependency(refType, refName, refType2, refName2, lt, lo, ""))
+                            if (!AddDependency(refType, refName, refType2, refName2, linkType, linkOrder, ""))
                                 throw new Exception("object " + refType + ":" + refName + " already has dependency on " + refType2 + ":" + refName2);
 
                             //check is it join
@@ -192,9 +192,9 @@ namespace ScriptEngine
                         else
                         {
                             var typeInfo = typeGroup.GetTypeInfoBySqlType(refType2);
-                            if (typeInfo != null && typeInfo.IsTop && lt.HasValue)
+                            if (typeInfo != null && typeInfo.IsTop && linkType.HasValue)
                             {
-                                AddCompareDependency(refType, refName, refType2, refName2, lt, lo, key);
+                                AddCompareDependency(refType, refName, refType2, refName2, linkType, linkOrder, key);
                             }
                         }
                     }
@@ -229,12 +229,12 @@ namespace ScriptEngine
             }
             // The key must be built exactly as in GetTopObjectByName, as referencing id followed
             // by name.
-            string mod_ = key + name;
+            string fullKey = key + name;
             List<DependencyObject> deps;
-            if (!dict.TryGetValue(mod_, out deps))
+            if (!dict.TryGetValue(fullKey, out deps))
             {
                 deps = new List<DependencyObject>();
-                dict.Add(mod_, deps);
+                dict.Add(fullKey, deps);
             }
             deps.Add(new DependencyObject() { TypeName = refType, ObjectName = refName, LinkType = linkType, LinkOrder = linkOrder });
         }
@@ -250,8 +250,8 @@ namespace ScriptEngine
             if (_compareDepends.TryGetValue(typeName, out dict))
             {
                 List<DependencyObject> deps;
-                string mod_ = key + name;
-                if (dict.TryGetValue(mod_, out deps))
+                string fullKey = key + name;
+                if (dict.TryGetValue(fullKey, out deps))
                 {
                     if (deps.Count > 0)
                         result = deps[0];
@@ -278,11 +278,11 @@ namespace ScriptEngine
             }
             List<DependencyObject> d;
             //objectname = schema.type if it contains dots
-            string mod_ = key + objectname;
-            if (!dict.TryGetValue(mod_, out d))
+            string fullKey = key + objectname;
+            if (!dict.TryGetValue(fullKey, out d))
             {
                 d = new List<DependencyObject>();
-                dict.Add(mod_, d);
+                dict.Add(fullKey, d);
             }
 
             // Deduplicates on type and name only; the link data of a repeated edge is dropped.
@@ -435,7 +435,7 @@ namespace ScriptEngine
                     for (int i = 0; i < item2.Value.Count; i++)
                     {
                         DependencyObject dep = item2.Value[i];
-                        if (dep.LinkType != null && dep.LinkType == 1 && dep.LinkType != null)
+                        if (dep.LinkType != null && dep.LinkType == 1)
                         {
                             if (!res.TryGetValue(dep.TypeName, out parentDict))
                             {
@@ -452,7 +452,7 @@ namespace ScriptEngine
 
                             DependencyObject resultDep = new DependencyObject();
 
-                            resultDep.LinkType = new int?(dep.LinkType.Value);
+                            resultDep.LinkType = dep.LinkType;
                             resultDep.LinkOrder = dep.LinkOrder;
                             resultDep.ObjectName = item2.Key;
                             resultDep.TypeName = item.Key;
@@ -550,12 +550,12 @@ namespace ScriptEngine
                         {
                             for (int i = 0; i < joinDeps.Count; i++)
                             {
-                                string modName_ = joinDeps[i].TypeName;
-                                string objName_ = joinDeps[i].ObjectName;
+                                string typeName = joinDeps[i].TypeName;
+                                string objectName = joinDeps[i].ObjectName;
                                 // Only dependants that refer to this src object are redirected.
                                 Dictionary<string, List<DependencyObject>> dependants;
                                 List<DependencyObject> l;
-                                if (_depends.TryGetValue(modName_, out dependants) && dependants.TryGetValue(objName_, out l)
+                                if (_depends.TryGetValue(typeName, out dependants) && dependants.TryGetValue(objectName, out l)
                                     && l.Any(e => e.TypeName == src && e.ObjectName == item.Key))
                                 {
                                     for (int j1 = 0; j1 < l.Count; j1++)

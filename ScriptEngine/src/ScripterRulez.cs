@@ -11,7 +11,7 @@ namespace ScriptEngine
     /// </summary>
     internal class RuleHandler
     {
-        public static string Generate(ScripterRulez rulez, object scriptablaObject, string pattern, bool isScrub)
+        public static string Generate(ScripterRulez rulez, object scriptableObject, string pattern, bool isScrub)
         {
             // Splitting on both brackets drops them. "[%RootPath%]\[%Name%].sql" gives
             // "%RootPath%", "\", "%Name%" and ".sql", and empty pieces are skipped.
@@ -41,13 +41,12 @@ namespace ScriptEngine
                         // A dotted token walks properties one by one. "%Parent.Name%" reads
                         // Parent, then Name on the result. The final value must be a string.
                         string desiredPropertyName = node.Substring(1, node.Length - 2);
-                        string[] properies = desiredPropertyName.Split(new char[] { '.' });
-                        object targetObject = scriptablaObject;
-                        foreach (string property in properies)
+                        string[] properties = desiredPropertyName.Split(new char[] { '.' });
+                        object targetObject = scriptableObject;
+                        foreach (string property in properties)
                         {
                             System.Type tableInfoType = targetObject.GetType();
-                            string propertyName = property;
-                            targetObject = tableInfoType.InvokeMember(propertyName, System.Reflection.BindingFlags.GetProperty, null, targetObject, null);
+                            targetObject = tableInfoType.InvokeMember(property, System.Reflection.BindingFlags.GetProperty, null, targetObject, null);
                         }
                         // Unscrubbed values keep characters such as '\', so they can produce
                         // subfolders.
@@ -68,7 +67,7 @@ namespace ScriptEngine
         /// RootPath "out" and Name "Orders", "[%RootPath%]\Tables\[%Name%].sql" gives
         /// "out\*\Orders*".
         /// </summary>
-        public static string GenerateMask(ScripterRulez rulez, object scriptablaObject, string pattern)
+        public static string GenerateMask(ScripterRulez rulez, object scriptableObject, string pattern)
         {
             string[] nodes = pattern.Split(new char[] { '[', ']' });
             string path = "";
@@ -91,13 +90,12 @@ namespace ScriptEngine
                     else if (node.StartsWith("%") && node.EndsWith("%"))
                     {
                         string desiredPropertyName = node.Substring(1, node.Length - 2);
-                        string[] properies = desiredPropertyName.Split(new char[] { '.' });
-                        object targetObject = scriptablaObject;
-                        foreach (string property in properies)
+                        string[] properties = desiredPropertyName.Split(new char[] { '.' });
+                        object targetObject = scriptableObject;
+                        foreach (string property in properties)
                         {
                             System.Type tableInfoType = targetObject.GetType();
-                            string propertyName = property;
-                            targetObject = tableInfoType.InvokeMember(propertyName, System.Reflection.BindingFlags.GetProperty, null, targetObject, null);
+                            targetObject = tableInfoType.InvokeMember(property, System.Reflection.BindingFlags.GetProperty, null, targetObject, null);
                         }
                         path += Scrub((string)targetObject);
                     }

@@ -52,7 +52,7 @@ namespace ScriptEngine.ExecutionGraph
         /// Starts global data loading on every call; GetScript waits on these tasks, so
         /// FindCandidates must run before GetScript.
         /// </summary>
-        public List<Tuple<string, TypeInfo>> FindCandidates( string pattern, bool trytoFindExact=true )
+        public List<Tuple<string, TypeInfo>> FindCandidates( string pattern, bool tryToFindExact=true )
         {
             pattern = ScriptAnalyzer.NormalizeScriptObjectName(pattern);
 
@@ -74,7 +74,7 @@ namespace ScriptEngine.ExecutionGraph
             
                     conn.Open();
                     comm.Connection = conn;
-                    if (trytoFindExact)
+                    if (tryToFindExact)
                     {
                         // Swaps the query's "1=1" placeholder for the name condition; the query
                         // file must contain that text or no filter applies. The pattern is passed

@@ -30,7 +30,7 @@ namespace ScriptEngine.Templates
                 {
 
                     // A missing column makes GetOrdinal throw before any row is read.
-                    int groupingOrinal = reader.GetOrdinal("NameFileGroup");
+                    int nameFileGroupOrdinal = reader.GetOrdinal("NameFileGroup");
                     int logOrdinal = reader.GetOrdinal("Log");
                     int primaryOrdinal = reader.GetOrdinal("Primary");
                     int fileGroupOrdinal = reader.GetOrdinal("FileGroup");
@@ -41,7 +41,7 @@ namespace ScriptEngine.Templates
                     {
                         // GetString throws on a NULL value, so the query must return strings,
                         // possibly empty, in every column.
-                        String fileGroup = reader.GetString(groupingOrinal);
+                        String fileGroup = reader.GetString(nameFileGroupOrdinal);
                         String fileLog = reader.GetString(logOrdinal);
                         String filePrimary = reader.GetString(primaryOrdinal);
                         String fileFileGroup = reader.GetString(fileGroupOrdinal);

@@ -24,7 +24,7 @@ namespace ScriptEngine.Templates
 			string sqlFilename = "get_ftis.sql";
 			string sql = FileUtils.LoadFile(@"Templates\scripts\" + sqlFilename, where);
 
-			Dictionary<string, IDescriptor> fic1s = new Dictionary<string, IDescriptor>();
+			Dictionary<string, IDescriptor> ftis = new Dictionary<string, IDescriptor>();
 
 			using (SqlCommand command = new SqlCommand())
 			{
@@ -52,7 +52,7 @@ namespace ScriptEngine.Templates
 						
 						IDescriptor fti;
 						// Key index, catalogue and Key are taken from the first row only.
-						if (!fic1s.TryGetValue(fullName, out fti))
+						if (!ftis.TryGetValue(fullName, out fti))
 						{
 							fti = new FTIDescriptor();
 							((FTIDescriptor)fti).Schema = schema;
@@ -60,7 +60,7 @@ namespace ScriptEngine.Templates
 							((FTIDescriptor)fti).KeyIndex = reader.GetString(keyIndexOrdinal);
 							((FTIDescriptor)fti).FullTextCatalogue = reader.GetString(fullTextCatalogueOrdinal);
 							((FTIDescriptor)fti).Key = reader.GetString(keyOrdinal);
-							fic1s.Add(fullName, fti);
+							ftis.Add(fullName, fti);
 						}
 
 						// All three values are added together on every row so that the parallel
@@ -76,7 +76,7 @@ namespace ScriptEngine.Templates
 				}
 			}
 
-			return fic1s.Values.ToList<IDescriptor>();
+			return ftis.Values.ToList<IDescriptor>();
 		}
 
 		public IDescriptor GetDescriptorPrototype()

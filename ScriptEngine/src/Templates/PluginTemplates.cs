@@ -230,11 +230,11 @@ namespace ScriptEngine.Templates
                 {
                     int nameOrdinal = reader.GetOrdinal("Name");
                     int schemaOrdinal = reader.GetOrdinal("Schema");
-                    int statutOrdinal = reader.GetOrdinal("Status");
+                    int statusOrdinal = reader.GetOrdinal("Status");
                     int retentionOrdinal = reader.GetOrdinal("Retention");
                     int activationOrdinal = reader.GetOrdinal("Activation");
                     int fileGroupOrdinal = reader.GetOrdinal("FileGroup");
-                    int activationstatutOrdinal = reader.GetOrdinal("ActivationStatus");
+                    int activationStatusOrdinal = reader.GetOrdinal("ActivationStatus");
                     int activationprocedureOrdinal = reader.GetOrdinal("ActivationProcedure");
                     int maxreadersOrdinal = reader.GetOrdinal("MaxReaders");
                     int userOrdinal = reader.GetOrdinal("User");
@@ -243,11 +243,11 @@ namespace ScriptEngine.Templates
                     {
                         string name = reader.GetString(nameOrdinal);
                         string schema = reader.GetString(schemaOrdinal);
-                        string statut = reader.GetString(statutOrdinal);
+                        string status = reader.GetString(statusOrdinal);
                         string retention = reader.GetString(retentionOrdinal);
                         string activation = reader.GetString(activationOrdinal);
                         string fileGroup = reader.GetString(fileGroupOrdinal);
-                        string activationstatut = null;
+                        string activationStatus = null;
                         string activationprocedure = null;
                         string maxreaders = null;
                         string user = null;
@@ -256,7 +256,7 @@ namespace ScriptEngine.Templates
                         // activation clause.
                         if (!String.IsNullOrEmpty(activation))
                         {
-                            activationstatut = reader.GetString(activationstatutOrdinal);
+                            activationStatus = reader.GetString(activationStatusOrdinal);
                             activationprocedure = reader.GetString(activationprocedureOrdinal);
                             maxreaders = reader.GetString(maxreadersOrdinal);
                             user = reader.GetString(userOrdinal);
@@ -272,14 +272,14 @@ namespace ScriptEngine.Templates
                         }
                         ((SBQueueDescriptor)descriptor).Name = name;
                         ((SBQueueDescriptor)descriptor).Schema = schema;
-                        ((SBQueueDescriptor)descriptor).Status = statut;
+                        ((SBQueueDescriptor)descriptor).Status = status;
                         ((SBQueueDescriptor)descriptor).Retention = retention;
                         ((SBQueueDescriptor)descriptor).Activation = activation;
                         ((SBQueueDescriptor)descriptor).FileGroup = fileGroup;
                         ((SBQueueDescriptor)descriptor).Key = reader.GetString(keyOrdinal);
                         if (!String.IsNullOrEmpty(activation))
                         {
-                            ((SBQueueDescriptor)descriptor).ActivationStatus = activationstatut;
+                            ((SBQueueDescriptor)descriptor).ActivationStatus = activationStatus;
                             ((SBQueueDescriptor)descriptor).ActivationProcedure = activationprocedure;
                             ((SBQueueDescriptor)descriptor).MaxReaders = maxreaders;
                             ((SBQueueDescriptor)descriptor).User = user;

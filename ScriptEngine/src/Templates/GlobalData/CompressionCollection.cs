@@ -63,13 +63,13 @@ namespace ScriptEngine.Templates.GlobalData
                         Dictionary<String, List<int>> ranges = new Dictionary<string, List<int>>();
                         for (int i = 0; i < DataCompression.Count; i++)
                         {                            
-                            string compresion = DataCompression[i];
+                            string compression = DataCompression[i];
                             string partition = PartitionNumber[i];
                             List<int> dataRanges;
-                            if (!ranges.TryGetValue(compresion, out dataRanges))
+                            if (!ranges.TryGetValue(compression, out dataRanges))
                             {
                                 dataRanges = new List<int>();
-                                ranges.Add(compresion, dataRanges);
+                                ranges.Add(compression, dataRanges);
                             }
                             dataRanges.Add(int.Parse(partition));
                         }
