@@ -40,7 +40,6 @@ namespace SpindleSSMSAddIn12
             Marshal.ThrowExceptionForHR(ServiceCache.VsExternalFilesManager.GetExternalFilesProject(out project));
             string itemName;
             Marshal.ThrowExceptionForHR(project.GenerateUniqueItemName(VSITEMID_CONST.VSITEMID_ROOT, string.Empty, string.Empty, out itemName));
-            var openFileMode = ServiceCache.ScriptFactory.OpenFileMode;
             IScriptFactory scriptFactory = ServiceCache.ScriptFactory;
             // Throws if no query window is active, because the new script copies that window's
             // connection.

@@ -96,7 +96,7 @@ namespace SpindleSSMSAddIn12
         {
             try
             {
-                IObjectExplorerService oe = (IObjectExplorerService)ServiceCache.ServiceProvider.GetService(typeof(IObjectExplorerService)); ;
+                IObjectExplorerService oe = (IObjectExplorerService)ServiceCache.ServiceProvider.GetService(typeof(IObjectExplorerService));
 
                 INodeInformation[] objects;
                 int count;
@@ -218,7 +218,7 @@ namespace SpindleSSMSAddIn12
                     {
                         // Every own command is always enabled; other names leave the status
                         // untouched.
-                        StatusOption = (vsCommandStatus)vsCommandStatus.vsCommandStatusSupported | vsCommandStatus.vsCommandStatusEnabled;
+                        StatusOption = vsCommandStatus.vsCommandStatusSupported | vsCommandStatus.vsCommandStatusEnabled;
                         return;
                     }
                 }

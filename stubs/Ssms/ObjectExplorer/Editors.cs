@@ -12,7 +12,6 @@ namespace Microsoft.SqlServer.Management.UI.VSIntegration.Editors
 
     public interface IScriptFactory
     {
-        object OpenFileMode { get; }
         CurrentlyActiveWndConnectionInfo CurrentlyActiveWndConnectionInfo { get; }
         void CreateNewBlankScript(ScriptType scriptType, UIConnectionGroupInfo connectionGroupInfo, IDbConnection connection);
     }

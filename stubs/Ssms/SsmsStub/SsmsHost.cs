@@ -177,11 +177,6 @@ namespace SsmsStub
             return serviceType == typeof(IObjectExplorerService) ? _objectExplorer : null;
         }
 
-        object IScriptFactory.OpenFileMode
-        {
-            get { return null; }
-        }
-
         CurrentlyActiveWndConnectionInfo IScriptFactory.CurrentlyActiveWndConnectionInfo
         {
             get
