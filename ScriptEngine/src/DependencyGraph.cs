@@ -144,15 +144,15 @@ namespace ScriptEngine
 
                     while (reader.Read())
                     {
-                        string refSchema = reader.GetString(referencingSchemaIndex).ToLower();
-                        string refType = reader.GetString(referencingTypeIndex);
+                        string referencingSchema = reader.GetString(referencingSchemaIndex).ToLower();
+                        string referencingType = reader.GetString(referencingTypeIndex);
                         // Produces "schema.name" in lower case, or just the name when the schema
                         // is empty.
-                        string refName = string.Format("{0}{2}{1}", refSchema, reader.GetString(referencingNameIndex).ToLower(), string.IsNullOrEmpty(refSchema) ? "" : ".");
+                        string referencingName = string.Format("{0}{2}{1}", referencingSchema, reader.GetString(referencingNameIndex).ToLower(), string.IsNullOrEmpty(referencingSchema) ? "" : ".");
                        
-                        string refSchema2 = reader.GetString(referencedSchemaIndex).ToLower();
-                        string refType2 = reader.GetString(referencedTypeIndex);
-                        string refName2 = string.Format("{0}{2}{1}", refSchema2, reader.GetString(referencedNameIndex).ToLower(), string.IsNullOrEmpty(refSchema2) ? "" : ".");
+                        string referencedSchema = reader.GetString(referencedSchemaIndex).ToLower();
+                        string referencedType = reader.GetString(referencedTypeIndex);
+                        string referencedName = string.Format("{0}{2}{1}", referencedSchema, reader.GetString(referencedNameIndex).ToLower(), string.IsNullOrEmpty(referencedSchema) ? "" : ".");
 
                         // The referencing id is a prefix of the comparer's keys only: the levels
                         // are keyed by name, the form in which dependencies name their objects.
@@ -170,31 +170,31 @@ namespace ScriptEngine
                         // link type, and builds no levels.
                         if (!CreateForComparer)
                         {
-                            if (!AddDependency(refType, refName, refType2, refName2, linkType, linkOrder, ""))
-                                throw new Exception("object " + refType + ":" + refName + " already has dependency on " + refType2 + ":" + refName2);
+                            if (!AddDependency(referencingType, referencingName, referencedType, referencedName, linkType, linkOrder, ""))
+                                throw new Exception("object " + referencingType + ":" + referencingName + " already has dependency on " + referencedType + ":" + referencedName);
 
                             //check is it join
-                            if (DependencyGraphJoins.FirstOrDefault(e => e.Item1 == refType2) != null)
+                            if (DependencyGraphJoins.FirstOrDefault(e => e.Item1 == referencedType) != null)
                             {
                                 List<DependencyObject> l;
-                                if (!_joinDepends.TryGetValue(refType2, out l))
+                                if (!_joinDepends.TryGetValue(referencedType, out l))
                                 {
                                     l = new List<DependencyObject>();
-                                    _joinDepends.Add(refType2, l);
+                                    _joinDepends.Add(referencedType, l);
                                 }
                                 l.Add(new DependencyObject
                                 {
-                                    TypeName = refType,
-                                    ObjectName = refName
+                                    TypeName = referencingType,
+                                    ObjectName = referencingName
                                 });
                             }
                         }
                         else
                         {
-                            var typeInfo = typeGroup.GetTypeInfoBySqlType(refType2);
+                            var typeInfo = typeGroup.GetTypeInfoBySqlType(referencedType);
                             if (typeInfo != null && typeInfo.IsTop && linkType.HasValue)
                             {
-                                AddCompareDependency(refType, refName, refType2, refName2, linkType, linkOrder, key);
+                                AddCompareDependency(referencingType, referencingName, referencedType, referencedName, linkType, linkOrder, key);
                             }
                         }
                     }
