@@ -187,5 +187,15 @@ namespace Spindle.Tests
             Assert.Equal(3, all.Count);
             Assert.Equal(Scripts["Tables/dbo.T1.sql"], files.GetScript(all.Single(f => f.EndsWith("dbo.T1.sql"))));
         }
+
+        [Fact]
+        public void ZipGetterReadsEntriesConcurrently()
+        {
+            // The deployer's serial and level readers call GetScript on one getter at the same time.
+            var scripts = Enumerable.Range(0, 20).ToDictionary(i => "Tables/dbo.T" + i + ".sql", i => "CREATE TABLE dbo.T" + i + " (a int)");
+            var zip = new FileZipScriptGetter(WriteZip(Path.Combine(NewFolder(), "s.zip"), scripts));
+            System.Threading.Tasks.Parallel.For(0, 400, new System.Threading.Tasks.ParallelOptions { MaxDegreeOfParallelism = 4 }, i =>
+                Assert.Equal(scripts["Tables/dbo.T" + i % 20 + ".sql"], zip.GetScript("\\Tables\\dbo.T" + i % 20 + ".sql")));
+        }
     }
 }

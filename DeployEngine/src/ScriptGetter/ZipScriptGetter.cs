@@ -51,15 +51,19 @@ namespace DeployEngine.ScriptGetter
         {
             string content = null;
 
-            // Turns the "\" path back into the zip's "/" form with the prefix restored; the
-            // leading "\" stays as well.
-            ZipEntry entry = _zip[_zipPrefix + path.Replace("\\", "/")];
-
-            using (MemoryStream st = new MemoryStream())
+            // One lookup and extract at a time: the deployer's readers share this zip and its stream.
+            lock (_zip)
             {
-                entry.Extract(st);
-                // Decoded with the machine's default ANSI code page, not UTF-8.
-                content = Encoding.Default.GetString(st.ToArray());
+                // Turns the "\" path back into the zip's "/" form with the prefix restored; the
+                // leading "\" stays as well.
+                ZipEntry entry = _zip[_zipPrefix + path.Replace("\\", "/")];
+
+                using (MemoryStream st = new MemoryStream())
+                {
+                    entry.Extract(st);
+                    // Decoded with the machine's default ANSI code page, not UTF-8.
+                    content = Encoding.Default.GetString(st.ToArray());
+                }
             }
             return content;
         }
